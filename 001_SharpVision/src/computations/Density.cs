@@ -1,0 +1,10 @@
+namespace SharpVision.Computation {
+    public enum DensityFormat {
+        Undefined=0,
+        medianDensity,
+        thresholdDensity,
+        varationDensity
+    }
+
+
+}

@@ -1,0 +1,8 @@
+namespace Drararen.DynSys
+{
+    public enum SolvingMethod
+    {
+        RungeKuttaClassic,
+        EulerExplicit
+    };
+}
