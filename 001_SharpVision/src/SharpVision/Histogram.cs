@@ -7,35 +7,8 @@ namespace SharpVision
     /// and UTHistogram1DC
     /// http://muonstorage.kek.jp/vun/common/UTIL/UT_STC/UTIL/UTIL_Dev/UTIL_DevIIC/UTHistogram1DC/README.
     /// </summary>
-    public abstract class HistogramBase
+    public abstract partial class HistogramBase
     {
-        protected double m_minRange;
-        protected double m_maxRange;
-        protected int m_nbValues;
-        protected int m_nbBins;
-
-        protected double[] m_histo;
-
-        protected abstract HistogramBase Clone();
-
-        protected HistogramBase(HistogramBase src)
-        {
-            m_minRange = src.MinRange;
-            m_maxRange = src.MaxRange;
-            m_nbBins = src.NbBins;
-            m_nbValues = src.m_nbValues;
-            m_histo = new double[src.m_histo.Length];
-            src.m_histo.CopyTo(m_histo, 0);
-        }
-
-        protected HistogramBase(double minRange, double maxRange, int nbBins)
-        {
-            m_minRange = minRange;
-            m_maxRange = maxRange;
-            m_nbBins = nbBins;
-            m_nbValues = 0;
-        }
-
         protected HistogramBase(int reductionFactor)
             : this(0.0, 255.0, 256>>(reductionFactor-1))
         { }
@@ -144,10 +117,6 @@ namespace SharpVision
             return result;
         }
 
-        public abstract void Add(ImageBuffer src);
-        public abstract ImageBuffer BackProject(ImageBuffer src, ImageBuffer dst);
-        
-        public abstract void NormalizeAsPdf();
     }
 
     public class Histogram1D : HistogramBase

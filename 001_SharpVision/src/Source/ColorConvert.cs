@@ -110,7 +110,7 @@ namespace SharpVision.Filters {
         /// <returns>The destination image</returns>
         public static ImageBuffer RGB2NormalizedRGB(ImageBuffer src, ImageBuffer dst) {
             if (src != dst) {
-                dst = SharpVision.Filters.Helper.CheckSizeAndFormat(src, dst);
+                dst = Helper.CheckSizeAndFormat(src, dst);
             }
 
             if (src.ColorSpace != BufferColorSpace.RGB) {
@@ -141,7 +141,7 @@ namespace SharpVision.Filters {
         /// <returns>The destination image</returns>
         public static ImageBuffer RGB2LRGBY(ImageBuffer src, ImageBuffer dst) {
             if (src != dst) {
-                dst = SharpVision.Filters.Helper.CheckSizeAndFormat(src, dst);
+                dst = Helper.CheckSizeAndFormat(src, dst);
             }
 
             if (src.ColorSpace != BufferColorSpace.RGB) {
@@ -177,7 +177,7 @@ namespace SharpVision.Filters {
         /// <returns>The destination image</returns>
         public static ImageBuffer RGB2YCrCb(ImageBuffer src, ImageBuffer dst) {
             if (src != dst) {
-                dst = SharpVision.Filters.Helper.CheckSizeAndFormat(src, dst);
+                dst = Helper.CheckSizeAndFormat(src, dst);
             }
 
             if (src.ColorSpace != BufferColorSpace.RGB) {

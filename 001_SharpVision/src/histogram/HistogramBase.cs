@@ -2,7 +2,7 @@ namespace SharpVision{
     /// <summary>
     ///  Class defining an histogram with common properties.
     /// </summary>
-    public abstract class HistogramBase{
+    public abstract partial class HistogramBase{
         #region Members
         /// <summary>
         /// Minimum value in the histogram.

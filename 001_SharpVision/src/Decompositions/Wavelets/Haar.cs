@@ -1,5 +1,5 @@
 using System;
-using SharpVision.Core;
+using SharpVision;
 
 namespace SharpVision.Decompositions.LiftingWavelets {
     /// <summary>

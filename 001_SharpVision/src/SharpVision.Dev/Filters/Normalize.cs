@@ -31,8 +31,8 @@ namespace SharpVision.Filters
 
         public static ImageBuffer MinMax(ImageBuffer src, ImageBuffer dst, double min, double max)
         {
-            double curMin = src.Min();
-            double curMax = src.Max();
+            double curMin = Statistics.Min(src);
+            double curMax = Statistics.Max(src);
 
             dst = Helper.CheckSizeAndFormat(src, dst);
 
@@ -427,8 +427,8 @@ namespace SharpVision.Filters
         /// </summary>
         public static void MeanStdDev(ImageBuffer src, ImageBuffer dst, double mean, double std)
         {
-            var curMean = src.Mean();
-            var curStd = src.StandardDeviation();
+            var curMean = Statistics.Mean(src);
+            var curStd = Statistics.StandardDeviation(src);
 
             if (curStd == 0.0) curStd = 1.0;
 

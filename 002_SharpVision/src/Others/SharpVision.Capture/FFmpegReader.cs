@@ -116,9 +116,9 @@ namespace SharpVision.Capture
 			{
 				for(int x = 0; x < image.Width; x++)
 				{
-					image[x, y, Channel.Blue] = buff[y * stride + 3 * x];
-					image[x, y, Channel.Green] = buff[y * stride + 3 * x + 1];
-					image[x, y, Channel.Red] = buff[y * stride + 3 * x + 2];
+					image[x, y, RGB.B] = buff[y * stride + 3 * x];
+					image[x, y, RGB.G] = buff[y * stride + 3 * x + 1];
+					image[x, y, RGB.R] = buff[y * stride + 3 * x + 2];
 				}
 			});
 		}

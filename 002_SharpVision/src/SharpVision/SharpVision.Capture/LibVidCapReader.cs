@@ -224,7 +224,7 @@ namespace SharpVision.Capture
         public ImageBuffer GetImage(ImageBuffer image)
         {
             if(image==null)
-                image = new ImageBuffer(m_videoWidth, m_videoHeight, BufferFormat.RGB);
+                image = new ImageBuffer(m_videoWidth, m_videoHeight, BufferFormat.FormatColor);
             
             
             lock (m_sync)

@@ -151,10 +151,10 @@ namespace SharpVision.Capture
             
             switch (m_format)
             {
-            	case BufferFormat.Grayscale:
+            	case BufferFormat.FormatGrayScale:
             		m_image.CopyToGrayscale(bitmap);
             		break;
-            	case BufferFormat.RGB:
+            	case BufferFormat.FormatColor:
             		m_image.CopyToColor(bitmap);
             		break;
             	default:
