@@ -9,6 +9,24 @@ namespace SharpVision
     /// </summary>
     public abstract partial class HistogramBase
     {
+        protected HistogramBase(HistogramBase src)
+        {
+            m_minRange = src.MinRange;
+            m_maxRange = src.MaxRange;
+            m_nbBins = src.NbBins;
+            m_nbValues = src.m_nbValues;
+            m_histo = new double[src.m_histo.Length];
+            src.m_histo.CopyTo(m_histo, 0);
+        }
+
+        protected HistogramBase(double minRange, double maxRange, int nbBins)
+        {
+            m_minRange = minRange;
+            m_maxRange = maxRange;
+            m_nbBins = nbBins;
+            m_nbValues = 0;
+        }
+
         protected HistogramBase(int reductionFactor)
             : this(0.0, 255.0, 256>>(reductionFactor-1))
         { }

@@ -32,22 +32,6 @@ namespace SharpVision{
 
         #region Constructors
         protected HistogramBase(){}
-        public HistogramBase(HistogramBase src) {
-            m_minRange = src.m_minRange;
-            m_maxRange = src.m_maxRange;
-            m_nbBins = src.m_nbBins;
-            m_nbValues = src.m_nbValues;
-            m_histo = (double[])src.m_histo.Clone();
-
-        }
-
-        public HistogramBase(double minRange, double maxRange, int nbBins) {
-            if(maxRange <= minRange)
-                throw new SharpVisionException("Max range must be greater than min range to define a histogram");
-            m_minRange = minRange;
-            m_maxRange = maxRange;
-            m_nbBins = nbBins;
-        }
         #endregion
         /// <summary>
         /// Clone this histogram

@@ -168,6 +168,9 @@ namespace Drararen.DynSys
                 case SolvingMethod.RungeKuttaClassic:
                     m_solvingMethod = RungeKuttaClassicSolver;
                     break;
+                case SolvingMethod.RK2:
+                    m_solvingMethod = RK2Solver;
+                    break;
                 default:
                     throw new Exception("Solving Method not implemented");
             }
@@ -259,7 +262,56 @@ namespace Drararen.DynSys
 
         private void RungeKuttaClassicSolver()
         {
+            RungeKuttaSolver(new double[] { 0.5, 0.5, 1.0 }, new double[] { 1.0 / 6, 1.0 / 3, 1.0 / 3, 1.0 / 6 });
+        }
 
+        private void RK2Solver()
+        {
+            RungeKuttaSolver(new double[] { 0.5 }, new double[] { 0.0, 1.0 });
+        }
+
+        // Explicit Runge-Kutta step whose stage s+1 is evaluated at Values = initial + stageSteps[s] * step * k(s),
+        // the step ending at initial + step * sum(weights[s] * k(s))
+        private void RungeKuttaSolver(double[] stageSteps, double[] weights)
+        {
+            List<DataMap<T>?> maps = new List<DataMap<T>?>(m_dataMaps.Data);
+            ImageBuffer[] initial = new ImageBuffer[maps.Count];
+            ImageBuffer[] sum = new ImageBuffer[maps.Count];
+            for (int m = 0; m < maps.Count; m++)
+            {
+                initial[m] = maps[m].Value.Data.Values.CreateCopy();
+                sum[m] = initial[m].CreateFrom();
+            }
+
+            for (int s = 0; s < weights.Length; s++)
+            {
+                Parallel.ForEach(m_dataMaps.Data, data =>
+                {
+                    m_dataMapTypes[data.Value.Type](data.Value, m_dataMaps);
+                }
+                );
+
+                Parallel.For(0, maps.Count, m =>
+                {
+                    ImageBuffer currentData = maps[m].Value.Data.Values;
+                    ImageBuffer derivativeData = maps[m].Value.Data.Derivatives;
+                    double stageStep = s < stageSteps.Length ? stageSteps[s] * m_stepValue : 0;
+
+                    currentData.ForEachValue(i =>
+                    {
+                        sum[m][i] += weights[s] * derivativeData[i];
+                        currentData[i] = initial[m][i] + (s < stageSteps.Length ? stageStep * derivativeData[i] : m_stepValue * sum[m][i]);
+                    }
+                    );
+                }
+                );
+            }
+
+            for (int m = 0; m < maps.Count; m++)
+            {
+                initial[m].Dispose();
+                sum[m].Dispose();
+            }
         }
 
         private void EulerExplicitSolver()

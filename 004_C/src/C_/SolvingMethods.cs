@@ -3,6 +3,7 @@ namespace Drararen.DynSys
     public enum SolvingMethod
     {
         RungeKuttaClassic,
+        RK2,
         EulerExplicit
     };
 }

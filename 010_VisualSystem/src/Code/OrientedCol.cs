@@ -1,5 +1,6 @@
 using System;
 using SharpVision;
+using System.Threading.Tasks;
 using SharpVision.Filters;
 using SharpVision.Drawing;
 using System.Drawing;
@@ -80,8 +81,8 @@ namespace Drararen.Vision
                         retinaSize) ;
                     visibleZoneTmp.Intersect(new Rectangle(0, 0, image.ImageWidth / k, image.ImageHeight / k)); // intersect with original image
 
-                    m_ori1Column[i - m_startScale] = new ImageBuffer(retinaSize, retinaSize, BufferFormat.Gray16);
-                    m_ori2Column[i - m_startScale] = new ImageBuffer(retinaSize, retinaSize, BufferFormat.Gray16);
+                    m_ori1Column[i - m_startScale] = new ImageBuffer(retinaSize, retinaSize, BufferFormat.FormatGrayScale);
+                    m_ori2Column[i - m_startScale] = new ImageBuffer(retinaSize, retinaSize, BufferFormat.FormatGrayScale);
 
                     ImageBuffer blured1 = new ImageBuffer(retinaSize, retinaSize, image.Format);
                     ImageBuffer blured2 = new ImageBuffer(retinaSize, retinaSize, image.Format);
@@ -146,8 +147,8 @@ namespace Drararen.Vision
                     retinaSize);
                 visibleZoneTmp.Intersect(new Rectangle(0, 0, image.ImageWidth / k, image.ImageHeight / k)); // intersect with original image
                 
-                m_ori1Column[i - m_startScale] = new ImageBuffer(retinaSize, retinaSize, BufferFormat.Gray16);
-                m_ori2Column[i - m_startScale] = new ImageBuffer(retinaSize, retinaSize, BufferFormat.Gray16);
+                m_ori1Column[i - m_startScale] = new ImageBuffer(retinaSize, retinaSize, BufferFormat.FormatGrayScale);
+                m_ori2Column[i - m_startScale] = new ImageBuffer(retinaSize, retinaSize, BufferFormat.FormatGrayScale);
 
                 ImageBuffer blured1 = new ImageBuffer(retinaSize, retinaSize, image.Format);
                 ImageBuffer blured2 = new ImageBuffer(retinaSize, retinaSize, image.Format);
@@ -286,7 +287,7 @@ namespace Drararen.Vision
                 if (scaleX > 1 || scaleY > 1)
                 {
                     currentLevel = new ImageBuffer((int)(tmp[i - m_startScale].Width / scaleX), (int)(tmp[i - m_startScale].Height / scaleY), dest.Format);
-                    SharpVision.Filters.Scale.FastResize(tmp[i - m_startScale], currentLevel, DownsamplingMethod.Bilinear, UpsamplingMethod.NearestNeighbor);
+                    SharpVision.Filters.Scale.FastResize(tmp[i - m_startScale], currentLevel, DownsamplingMethod.Box, UpsamplingMethod.NearestNeighbor);
                     scaleX = 1.0;
                     scaleY = 1.0;
                 }

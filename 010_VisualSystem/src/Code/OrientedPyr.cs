@@ -33,7 +33,7 @@ namespace Drararen.Vision
         {
             m_isRotated = false;
 
-            if (image.Format != BufferFormat.Gray16)
+            if (image.Format != BufferFormat.FormatGrayScale)
             {
                 throw new SharpVisionException("Only grayscale images are supported");
             }
@@ -82,7 +82,7 @@ namespace Drararen.Vision
         {
             m_isRotated = true;
 
-            if (image.Format != BufferFormat.Gray16)
+            if (image.Format != BufferFormat.FormatGrayScale)
             {
                 throw new SharpVisionException("Only grayscale images are supported");
             }
@@ -220,7 +220,7 @@ namespace Drararen.Vision
                     break;
             }
 
-            tmp.SumAllScales(dest, UpsamplingMethod.Bilinear, DownsamplingMethod.Bilinear);
+            tmp.SumAllScales(dest, UpsamplingMethod.Bilinear, DownsamplingMethod.Box);
         }
 
         public void ApplyRetinalBlur(Point location, int size) 

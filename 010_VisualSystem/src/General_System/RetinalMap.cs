@@ -29,7 +29,7 @@ namespace Drararen.Vision
 		public RetinalMap(ImageBuffer source, double foveaSize)
 		{
 			m_source = source;
-			m_blurLevel = new ImageBuffer(source.Width, source.Height, BufferFormat.Bits8);
+			m_blurLevel = new ImageBuffer(source.Width, source.Height, BufferFormat.FormatGrayScale);
 			m_foveaSize = foveaSize;
 
 			UpdateFoveaSize();
@@ -57,7 +57,7 @@ namespace Drararen.Vision
 
 			if (m_blurModel == null || m_blurModel.Width != maxSize || m_blurModel.Height != maxSize)
 			{
-				m_blurModel = new ImageBuffer(maxSize, maxSize, BufferFormat.Bits8);				// Fovea model. Maximum size and corresponding blur.
+				m_blurModel = new ImageBuffer(maxSize, maxSize, BufferFormat.FormatGrayScale);				// Fovea model. Maximum size and corresponding blur.
 			}
 
 			// Compute the fovea model
@@ -136,15 +136,15 @@ namespace Drararen.Vision
 
 						if (pixSize > 1)
 						{
-							blured[x, y, Channel.R] = integral.GetRectMean(x, y, pixSize, pixSize, Channel.R);			// Get color values in kernel and set the target.
-							blured[x, y, Channel.G] = integral.GetRectMean(x, y, pixSize, pixSize, Channel.G);
-							blured[x, y, Channel.B] = integral.GetRectMean(x, y, pixSize, pixSize, Channel.B);
+							blured[x, y, RGB.R] = integral.GetRectMean(x, y, pixSize, pixSize, RGB.R);			// Get color values in kernel and set the target.
+							blured[x, y, RGB.G] = integral.GetRectMean(x, y, pixSize, pixSize, RGB.G);
+							blured[x, y, RGB.B] = integral.GetRectMean(x, y, pixSize, pixSize, RGB.B);
 						}
 						else
 						{
-							blured[x, y, Channel.R] = m_source[x, y, Channel.R];
-							blured[x, y, Channel.G] = m_source[x, y, Channel.G];
-							blured[x, y, Channel.B] = m_source[x, y, Channel.B];
+							blured[x, y, RGB.R] = m_source[x, y, RGB.R];
+							blured[x, y, RGB.G] = m_source[x, y, RGB.G];
+							blured[x, y, RGB.B] = m_source[x, y, RGB.B];
 						}
 					}
 				});
@@ -187,22 +187,22 @@ namespace Drararen.Vision
 							{
 								if (pixSize > 1)
 								{
-									blured[x, y, Channel.R] = factor * m_pastImage[x, y, Channel.R] + (1 - factor) * integral.GetRectMean(x, y, pixSize, pixSize, Channel.R);			// Get color values in kernel and set the target.
-									blured[x, y, Channel.G] = factor * m_pastImage[x, y, Channel.G] + (1 - factor) * integral.GetRectMean(x, y, pixSize, pixSize, Channel.G);
-									blured[x, y, Channel.B] = factor * m_pastImage[x, y, Channel.B] + (1 - factor) * integral.GetRectMean(x, y, pixSize, pixSize, Channel.B);
+									blured[x, y, RGB.R] = factor * m_pastImage[x, y, RGB.R] + (1 - factor) * integral.GetRectMean(x, y, pixSize, pixSize, RGB.R);			// Get color values in kernel and set the target.
+									blured[x, y, RGB.G] = factor * m_pastImage[x, y, RGB.G] + (1 - factor) * integral.GetRectMean(x, y, pixSize, pixSize, RGB.G);
+									blured[x, y, RGB.B] = factor * m_pastImage[x, y, RGB.B] + (1 - factor) * integral.GetRectMean(x, y, pixSize, pixSize, RGB.B);
 								}
 								else
 								{
-									blured[x, y, Channel.R] = m_source[x, y, Channel.R];
-									blured[x, y, Channel.G] = m_source[x, y, Channel.G];
-									blured[x, y, Channel.B] = m_source[x, y, Channel.B];
+									blured[x, y, RGB.R] = m_source[x, y, RGB.R];
+									blured[x, y, RGB.G] = m_source[x, y, RGB.G];
+									blured[x, y, RGB.B] = m_source[x, y, RGB.B];
 								}
 							}
 							else
 							{
-								blured[x, y, Channel.R] = m_pastImage[x, y, Channel.R];
-								blured[x, y, Channel.G] = m_pastImage[x, y, Channel.G];
-								blured[x, y, Channel.B] = m_pastImage[x, y, Channel.B];
+								blured[x, y, RGB.R] = m_pastImage[x, y, RGB.R];
+								blured[x, y, RGB.G] = m_pastImage[x, y, RGB.G];
+								blured[x, y, RGB.B] = m_pastImage[x, y, RGB.B];
 							}
 						}
 					});

@@ -18,13 +18,13 @@ namespace Drararen.Vision
 		public void SetMapsSize(System.Drawing.Size mapsSize)
 		{
 			// create feedback maps according to selected size
-			ImageBuffer newFBMap = new ImageBuffer(mapsSize.Width, mapsSize.Height, BufferFormat.Byte8Bit);
+			ImageBuffer newFBMap = new ImageBuffer(mapsSize.Width, mapsSize.Height, BufferFormat.FormatGrayScale);
 			newFBMap.Fill(1);
 			m_feedbackMap = new MapInfo(newFBMap);
 			
 			m_topDownMaps = new MapInfo[EnumHelper.GetEnumLength<ConspicuityTypes>()];
 			for (int i=0;i<m_topDownMaps.Length;i++) {
-					newFBMap = new ImageBuffer(mapsSize.Width, mapsSize.Height, BufferFormat.Byte8Bit);
+					newFBMap = new ImageBuffer(mapsSize.Width, mapsSize.Height, BufferFormat.FormatGrayScale);
 					newFBMap.Fill(1);
 					m_topDownMaps[i] = new MapInfo(newFBMap);
 

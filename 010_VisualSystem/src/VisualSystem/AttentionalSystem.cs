@@ -5,6 +5,7 @@ using SharpVision;
 using SharpVision.Filters;
 
 using Drararen.DynSys;
+using Drararen.DynSys.Utils;
 using Drararen.Utils;
 
 namespace Drararen.Vision
@@ -217,7 +218,7 @@ namespace Drararen.Vision
       // Add all the maps to solve
       for (int i = 0; i < EnumHelper.GetEnumLength<MapTypes>(); i++)
       {
-        if (i != (int)MapTypes.Interest_Motion || m_motionEnabled)
+        if (i != (int)MapTypes.Motion_Prey || m_motionEnabled)
         {
           string[] mapNameAndType = Enum.Parse(typeof(MapTypes), i.ToString()).ToString().Split('_');
           m_solver.AddDataMap(new SimpleMappableData(m_maps[i]), mapNameAndType[0], mapNameAndType[1]);
@@ -228,12 +229,12 @@ namespace Drararen.Vision
     // Memory allocation of all the maps
     private void AllocateMemory(int width, int height)
     {
-      m_gaussianMap = new ImageBuffer(width, height, BufferFormat.Grayscale);
+      m_gaussianMap = new ImageBuffer(width, height, BufferFormat.FormatGrayScale);
       m_maps = new ImageBuffer[EnumHelper.GetEnumLength<MapTypes>()];
       for (int i = 0; i < m_maps.Length; i++)
       {
-        m_maps[i] = new ImageBuffer(width, height, BufferFormat.Grayscale);
-        if (i != (int)MapTypes.Interest_Motion || m_motionEnabled)
+        m_maps[i] = new ImageBuffer(width, height, BufferFormat.FormatGrayScale);
+        if (i != (int)MapTypes.Motion_Prey || m_motionEnabled)
           m_maps[i].Fill(m_initialValue);
       }
 

@@ -27,19 +27,19 @@ namespace Drararen.Vision
 		{
 			m_currentMapsSize = mapsSize;
 			// create feedback maps according to selected size
-			ImageBuffer newFBMap = new ImageBuffer(mapsSize.Width, mapsSize.Height, BufferFormat.Byte8Bit);
+			ImageBuffer newFBMap = new ImageBuffer(mapsSize.Width, mapsSize.Height, BufferFormat.FormatGrayScale);
 			if (m_feedbackMap == null)
 				newFBMap.Fill(1);
 			else
-				Scale.FastResize(m_feedbackMap.Map, newFBMap, DownsamplingMethod.Average, UpsamplingMethod.Bilinear);
+				Scale.FastResize(m_feedbackMap.Map, newFBMap, DownsamplingMethod.Box, UpsamplingMethod.Bilinear);
 			m_feedbackMap = new MapInfo(newFBMap);
 			
 			for (int i=0;i<m_topDownMaps.Length;i++) {
-					newFBMap = new ImageBuffer(mapsSize.Width, mapsSize.Height, BufferFormat.Byte8Bit);
+					newFBMap = new ImageBuffer(mapsSize.Width, mapsSize.Height, BufferFormat.FormatGrayScale);
 					if (m_topDownMapsTemplates[i] == null)
 						newFBMap.Fill(1);
 					else
-						Scale.FastResize(m_topDownMapsTemplates[i], newFBMap, DownsamplingMethod.Average, UpsamplingMethod.Bilinear);
+						Scale.FastResize(m_topDownMapsTemplates[i], newFBMap, DownsamplingMethod.Box, UpsamplingMethod.Bilinear);
 					m_topDownMaps[i] = new MapInfo(newFBMap);
 				
 			}
@@ -56,7 +56,7 @@ namespace Drararen.Vision
 			m_topDownMapsTemplates[(int)type] = map;
 			// resize to the current size
 			if (m_currentMapsSize != Size.Empty)
-				Scale.FastResize(m_topDownMapsTemplates[(int)type], m_topDownMaps[(int)type].Map, DownsamplingMethod.Average, UpsamplingMethod.Bilinear);
+				Scale.FastResize(m_topDownMapsTemplates[(int)type], m_topDownMaps[(int)type].Map, DownsamplingMethod.Box, UpsamplingMethod.Bilinear);
 		}
 		
 		public MapInfo FeedbackMap
@@ -83,10 +83,10 @@ namespace Drararen.Vision
 			// modify the feedback map according to the current retinal map state.
 				if (m_feedbackFactor > 0)
 					// favor areas that were already visited (inhibit-of-return)
-					Scale.FastResize(((1+fd*Normalize.MinMax(m_retinalMap.GetMap(), m_retinalMap.GetMap().CreateFrom(), 0.0,1.0)) ) / (1+fd), m_feedbackMap.Map, DownsamplingMethod.Average, UpsamplingMethod.Bilinear);
+					Scale.FastResize(((1+fd*Normalize.MinMax(m_retinalMap.GetMap(), m_retinalMap.GetMap().CreateFrom(), 0.0,1.0)) ) / (1+fd), m_feedbackMap.Map, DownsamplingMethod.Box, UpsamplingMethod.Bilinear);
 				else
 					// Favor unvisited areas
-					Scale.FastResize(1+fd*(1 - Normalize.MinMax(m_retinalMap.GetMap(), m_retinalMap.GetMap().CreateFrom(), 0.0,1.0))/(1+fd), m_feedbackMap.Map, DownsamplingMethod.Average, UpsamplingMethod.Bilinear);	
+					Scale.FastResize(1+fd*(1 - Normalize.MinMax(m_retinalMap.GetMap(), m_retinalMap.GetMap().CreateFrom(), 0.0,1.0))/(1+fd), m_feedbackMap.Map, DownsamplingMethod.Box, UpsamplingMethod.Bilinear);	
 			}
 		}
 

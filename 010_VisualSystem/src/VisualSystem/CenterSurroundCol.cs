@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using SharpVision;
+using System.Threading.Tasks;
 using SharpVision.Filters;
 
 namespace Drararen.Vision
@@ -75,8 +76,8 @@ namespace Drararen.Vision
         int factor = (int)Math.Pow(2, i);
         Rectangle ROI = new Rectangle(location.X / factor - retinaSize / 2, location.Y / factor - retinaSize / 2, retinaSize, retinaSize);
         ROI.Intersect(new Rectangle(0, 0, image.ImageWidth / factor, image.ImageHeight / factor));
-        m_onColumn[i - m_startScale] = new ImageBuffer(retinaSize, retinaSize, BufferFormat.Grayscale);
-        m_offColumn[i - m_startScale] = new ImageBuffer(retinaSize, retinaSize, BufferFormat.Grayscale);
+        m_onColumn[i - m_startScale] = new ImageBuffer(retinaSize, retinaSize, BufferFormat.FormatGrayScale);
+        m_offColumn[i - m_startScale] = new ImageBuffer(retinaSize, retinaSize, BufferFormat.FormatGrayScale);
 
         ImageBuffer blured1 = new ImageBuffer(retinaSize, retinaSize, image.Format);
         ImageBuffer blured2 = new ImageBuffer(retinaSize, retinaSize, image.Format);
@@ -138,7 +139,7 @@ namespace Drararen.Vision
         if (scaleX > 1 || scaleY > 1)
         {
           currentLevel = new ImageBuffer((int)(currentColumn[j - m_startScale].Width / scaleX), (int)(currentColumn[j - m_startScale].Height / scaleY), dest.Format);
-          Scale.FastResize(currentColumn[j - m_startScale], currentLevel, DownsamplingMethod.Area, UpsamplingMethod.NearestNeighbor);
+          Scale.FastResize(currentColumn[j - m_startScale], currentLevel, DownsamplingMethod.Box, UpsamplingMethod.NearestNeighbor);
           scaleX = 1.0;
           scaleY = 1.0;
         }

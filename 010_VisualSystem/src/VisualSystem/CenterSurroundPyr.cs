@@ -37,7 +37,7 @@ namespace Drararen.Vision
     /// <param name="surroundSize">The size of the box blur</param>
     public CenterSurroundPyr(IntegralImage image, int startScale, int endScale, int surroundSize)
     {
-      if (image.Format != BufferFormat.Grayscale)
+      if (image.Format != BufferFormat.FormatGrayScale)
         throw new SharpVisionException("Only grayscale images are supported");
 
       m_startScale = startScale;
@@ -90,7 +90,7 @@ namespace Drararen.Vision
     /// <param name="surroundSize">The size of the box blur</param>
     public CenterSurroundPyr(Pyramid pyramid, int startScale, int endScale, int surroundSize)
     {
-      if (pyramid[0].Format != BufferFormat.Grayscale)
+      if (pyramid[0].Format != BufferFormat.FormatGrayScale)
         throw new SharpVisionException("Only grayscale images are supported");
 
       m_startScale = startScale;
@@ -177,7 +177,7 @@ namespace Drararen.Vision
       else
         currentPyramid = m_offPyramid;
 
-      currentPyramid.SumAllScales(dest, UpsamplingMethod.Bilinear, DownsamplingMethod.Area);
+      currentPyramid.SumAllScales(dest, UpsamplingMethod.Bilinear, DownsamplingMethod.Box);
     }
 
     /// <summary>

@@ -29,7 +29,7 @@ namespace Drararen.Vision
 		{
 			m_source = source;
 
-			m_fixations = new ImageBuffer(source.Width, source.Height, BufferFormat.Byte8Bit);
+			m_fixations = new ImageBuffer(source.Width, source.Height, BufferFormat.FormatGrayScale);
 			
 			m_foveaSize = foveaSize;
 			UpdateFoveaSize();
@@ -48,7 +48,7 @@ namespace Drararen.Vision
 		{
 			int size = (int)Math.Ceiling(Math.Max(m_fixations.Width, m_fixations.Height) * m_foveaSize * 2);
 			if (m_gaussian == null || m_gaussian.Width != size || m_gaussian.Height != size)
-				m_gaussian = new  ImageBuffer(size, size, BufferFormat.Byte8Bit);
+				m_gaussian = new  ImageBuffer(size, size, BufferFormat.FormatGrayScale);
 			
 			SeparableKernel kernel = SeparableKernel.BuildGaussian(size, size, 0.3*size/2, 0.3*size/2);
 			kernel.CopyToImageBuffer(m_gaussian);

@@ -336,7 +336,7 @@ namespace Drararen.CLI
 						
 						try
 						{
-							image = new ImageBuffer(fileName,BufferFormat.YUV444fp32);
+							image = new ImageBuffer(fileName,BufferFormat.FormatColor);
 							
 						} catch (Exception e)
 						{
@@ -348,7 +348,7 @@ namespace Drararen.CLI
 					else
 					{
 						videoReader = new FFmpegReader(fileName);
-						image = new ImageBuffer(videoReader.Width, videoReader.Height, BufferFormat.YUV444fp32);
+						image = new ImageBuffer(videoReader.Width, videoReader.Height, BufferFormat.FormatColor);
 					}
 					
 					if (!settings.directSaliencyMap)
@@ -441,10 +441,10 @@ namespace Drararen.CLI
 									{
 										DynSysStats stats = vs.Attention.GetDynsSysStats();
 										
-										extraStats = "; "+stats.GetStats(DynSysStats.StatType.minimum)[0]+"; "+stats.GetStats(DynSysStats.StatType.minimum)[1]+"; "+stats.GetStats(DynSysStats.StatType.minimum)[2]+"; "+stats.GetStats(DynSysStats.StatType.minimum)[3]+"; "+stats.GetStats(DynSysStats.StatType.minimum)[4]+"; "+
-											stats.GetStats(DynSysStats.StatType.maximum)[0]+"; "+stats.GetStats(DynSysStats.StatType.maximum)[1]+"; "+stats.GetStats(DynSysStats.StatType.maximum)[2]+"; "+stats.GetStats(DynSysStats.StatType.maximum)[3]+"; "+stats.GetStats(DynSysStats.StatType.maximum)[4]+"; "+
-											stats.GetStats(DynSysStats.StatType.mean)[0]+"; "+stats.GetStats(DynSysStats.StatType.mean)[1]+"; "+stats.GetStats(DynSysStats.StatType.mean)[2]+"; "+stats.GetStats(DynSysStats.StatType.mean)[3]+"; "+stats.GetStats(DynSysStats.StatType.mean)[4]+"; "+
-											stats.GetStats(DynSysStats.StatType.entropy)[0]+"; "+stats.GetStats(DynSysStats.StatType.entropy)[1]+"; "+stats.GetStats(DynSysStats.StatType.entropy)[2]+"; "+stats.GetStats(DynSysStats.StatType.entropy)[3]+"; "+stats.GetStats(DynSysStats.StatType.entropy)[4];
+										extraStats = "; "+stats.GetStats(DynSysStats.StatType.Min)[0]+"; "+stats.GetStats(DynSysStats.StatType.Min)[1]+"; "+stats.GetStats(DynSysStats.StatType.Min)[2]+"; "+stats.GetStats(DynSysStats.StatType.Min)[3]+"; "+stats.GetStats(DynSysStats.StatType.Min)[4]+"; "+
+											stats.GetStats(DynSysStats.StatType.Max)[0]+"; "+stats.GetStats(DynSysStats.StatType.Max)[1]+"; "+stats.GetStats(DynSysStats.StatType.Max)[2]+"; "+stats.GetStats(DynSysStats.StatType.Max)[3]+"; "+stats.GetStats(DynSysStats.StatType.Max)[4]+"; "+
+											stats.GetStats(DynSysStats.StatType.Mean)[0]+"; "+stats.GetStats(DynSysStats.StatType.Mean)[1]+"; "+stats.GetStats(DynSysStats.StatType.Mean)[2]+"; "+stats.GetStats(DynSysStats.StatType.Mean)[3]+"; "+stats.GetStats(DynSysStats.StatType.Mean)[4]+"; "+
+											stats.GetStats(DynSysStats.StatType.Entropy)[0]+"; "+stats.GetStats(DynSysStats.StatType.Entropy)[1]+"; "+stats.GetStats(DynSysStats.StatType.Entropy)[2]+"; "+stats.GetStats(DynSysStats.StatType.Entropy)[3]+"; "+stats.GetStats(DynSysStats.StatType.Entropy)[4];
 									}
 									
 									outputFile.WriteLine(j+"; "+vs.FixationPoint.X+"; "+vs.FixationPoint.Y+extraStats);

@@ -93,25 +93,25 @@ namespace Drararen.Mesures
         public double[] GetMinValues(MapTypes mapType)
         {
             return (from stat in m_stats.Cast<DynSysStats>()
-                    select stat.GetStats(DynSysStats.StatType.min)[(int)mapType]).ToArray();            
+                    select stat.GetStats(DynSysStats.StatType.Min)[(int)mapType]).ToArray();            
         }
 
         public double[] GetMaxValues(MapTypes mapType)
         {
             return (from stat in m_stats.Cast<DynSysStats>()
-                    select stat.GetStats(DynSysStats.StatType.max)[(int)mapType]).ToArray();
+                    select stat.GetStats(DynSysStats.StatType.Max)[(int)mapType]).ToArray();
         }
 
         public double[] GetMeanValues(MapTypes mapType)
         {
             return (from stat in m_stats.Cast<DynSysStats>()
-                    select stat.GetStats(DynSysStats.StatType.avg)[(int)mapType]).ToArray();
+                    select stat.GetStats(DynSysStats.StatType.Mean)[(int)mapType]).ToArray();
         }
 
         public double[] GetEntropyValues(MapTypes mapType)
         {
             return (from stat in m_stats.Cast<DynSysStats>()
-                    select stat.GetStats(DynSysStats.StatType.entrop)[(int)mapType]).ToArray();
+                    select stat.GetStats(DynSysStats.StatType.Entropy)[(int)mapType]).ToArray();
         }
     }
 }

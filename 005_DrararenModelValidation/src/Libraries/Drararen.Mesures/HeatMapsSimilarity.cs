@@ -32,7 +32,7 @@ namespace Drararen.Mesures
         public void AddDataPoints(DataPoints dataPoints)
         {
             //Compute the heat map
-            ImageBuffer acc = new ImageBuffer(dataPoints.ResizedSize.Width, dataPoints.ResizedSize.Height, BufferFormat.Gray8);
+            ImageBuffer acc = new ImageBuffer(dataPoints.ResizedSize.Width, dataPoints.ResizedSize.Height, BufferFormat.FormatGrayScale);
             Vision.HeatMap hm = new Vision.HeatMap(acc, m_foveaSize);
             m_dataPointsSet.Add(dataPoints);
             for (int i = 0; i < dataPoints.Length; i++)
@@ -47,7 +47,7 @@ namespace Drararen.Mesures
         /// </summary>
         public ImageBuffer BuildMeanHeatMap()
         {
-            ImageBuffer meanHeatMap = new ImageBuffer(m_heatMapSet[0].GetMap().Width, m_heatMapSet[0].GetMap().Height, BufferFormat.Gray8);
+            ImageBuffer meanHeatMap = new ImageBuffer(m_heatMapSet[0].GetMap().Width, m_heatMapSet[0].GetMap().Height, BufferFormat.FormatGrayScale);
             foreach (Vision.HeatMap hm in m_heatMapSet)
                 meanHeatMap = meanHeatMap + hm.GetMap();
             meanHeatMap = meanHeatMap / (double)m_heatMapSet.Count;
@@ -59,8 +59,8 @@ namespace Drararen.Mesures
         /// </summary>
         public ImageBuffer BuildStdDevHeatMap()
         {
-            ImageBuffer E = new ImageBuffer(m_heatMapSet[0].GetMap().Width, m_heatMapSet[0].GetMap().Height, BufferFormat.Gray8);
-            ImageBuffer E_carre = new ImageBuffer(m_heatMapSet[0].GetMap().Width, m_heatMapSet[0].GetMap().Height, BufferFormat.Gray8);
+            ImageBuffer E = new ImageBuffer(m_heatMapSet[0].GetMap().Width, m_heatMapSet[0].GetMap().Height, BufferFormat.FormatGrayScale);
+            ImageBuffer E_carre = new ImageBuffer(m_heatMapSet[0].GetMap().Width, m_heatMapSet[0].GetMap().Height, BufferFormat.FormatGrayScale);
             foreach (Vision.HeatMap hm in m_heatMapSet)
             {
                 E = E + hm.GetMap();

@@ -24,7 +24,7 @@ namespace Drararen.Mesures
 
             ImageBuffer img = new ImageBuffer(points.ImageName);
             m_sourceImg = new ImageBuffer(points.ResizedSize.Width, points.ResizedSize.Height, img.Format);
-            Filters.Scale.FastResize(img, m_sourceImg, DownsamplingMethod.Average, UpsamplingMethod.Bicubic);
+            Filters.Scale.FastResize(img, m_sourceImg, DownsamplingMethod.Box, UpsamplingMethod.Bicubic);
         }
 
         public List<double> MeanOfAbsDiff(int step)

@@ -271,7 +271,7 @@ namespace Drararen.Mesures.CLI
 						
 						if(resultFiles.Length != 0)
 						{
-							ImageBuffer resizedGroundTruthImage = Scale.FastResize(groundTruthImage, new ImageBuffer(simulatedDataPoints.ResizedSize.Width, simulatedDataPoints.ResizedSize.Height, BufferFormat.GrayFloat), DownsamplingMethod.Area, UpsamplingMethod.Linear);
+							ImageBuffer resizedGroundTruthImage = Scale.FastResize(groundTruthImage, new ImageBuffer(simulatedDataPoints.ResizedSize.Width, simulatedDataPoints.ResizedSize.Height, BufferFormat.FormatGrayScale), DownsamplingMethod.Box, UpsamplingMethod.Bilinear);
 							double meanCrossCorrelation = heatMapsData.MeanCrossCorrelation(resizedGroundTruthImage);
                         	double meanKullbackLeiblerDivergence = heatMapsData.MeanKullbackLeiblerDivergence(resizedGroundTruthImage);
                         	double meanNormalizedScanpathSaliency = heatMapsData.MeanNormalizedScanpathSaliency(groundTruthDataPoints, groundTruthImage.Width, groundTruthImage.Height);
@@ -285,11 +285,11 @@ namespace Drararen.Mesures.CLI
 					else
 					{
 						Console.WriteLine("No simulated fixation points file found : trying to load heatmap from an external model...");
-						ImageBuffer simulatedHeatmap = new ImageBuffer(resultFilename, BufferFormat.GrayFloat);
+						ImageBuffer simulatedHeatmap = new ImageBuffer(resultFilename, BufferFormat.FormatGrayScale);
 						ImageBuffer resizedGroundTruthImage;
 						if(simulatedHeatmap.Width != groundTruthImage.Width || simulatedHeatmap.Height != groundTruthImage.Height)
 						{
-							resizedGroundTruthImage = Scale.FastResize(groundTruthImage, new ImageBuffer(simulatedHeatmap.Width, simulatedHeatmap.Height, BufferFormat.GrayFloat), DownsamplingMethod.Area, UpsamplingMethod.Linear);
+							resizedGroundTruthImage = Scale.FastResize(groundTruthImage, new ImageBuffer(simulatedHeatmap.Width, simulatedHeatmap.Height, BufferFormat.FormatGrayScale), DownsamplingMethod.Box, UpsamplingMethod.Bilinear);
 						}
 						else
 						{

@@ -150,14 +150,14 @@ namespace Drararen.Vision
 				                                                         + entropies[(int)FeatureTypes.IntensityOff] * m_featureMaps[(int)FeatureTypes.IntensityOff][i]) * div;
 			});
 
-			div = entropies[(int)FeatureTypes.ColorRGon] + entropies[(int)FeatureTypes.ColorRGoff] + entropies[(int)FeatureTypes.ColorBYon] + entropies[(int)FeatureTypes.ColorBYoff];
+			div = entropies[(int)FeatureTypes.ColorR] + entropies[(int)FeatureTypes.ColorG] + entropies[(int)FeatureTypes.ColorB] + entropies[(int)FeatureTypes.ColorY];
 			if(div != 0) div = 1.0 / div;
 			m_conspicuityMaps[(int)ConspicuityTypes.Color].ForEachPixel(i =>
 			{
-				m_conspicuityMaps[(int)ConspicuityTypes.Color][i] = (entropies[(int)FeatureTypes.ColorRGon] * m_featureMaps[(int)FeatureTypes.ColorRGon][i]
-				                                                     + entropies[(int)FeatureTypes.ColorRGoff] * m_featureMaps[(int)FeatureTypes.ColorRGoff][i]
-				                                                     + entropies[(int)FeatureTypes.ColorBYon] * m_featureMaps[(int)FeatureTypes.ColorBYon][i]
-				                                                     + entropies[(int)FeatureTypes.ColorBYoff] * m_featureMaps[(int)FeatureTypes.ColorBYoff][i]) * div;
+				m_conspicuityMaps[(int)ConspicuityTypes.Color][i] = (entropies[(int)FeatureTypes.ColorR] * m_featureMaps[(int)FeatureTypes.ColorR][i]
+				                                                     + entropies[(int)FeatureTypes.ColorG] * m_featureMaps[(int)FeatureTypes.ColorG][i]
+				                                                     + entropies[(int)FeatureTypes.ColorB] * m_featureMaps[(int)FeatureTypes.ColorB][i]
+				                                                     + entropies[(int)FeatureTypes.ColorY] * m_featureMaps[(int)FeatureTypes.ColorY][i]) * div;
 			});
 
 			div = entropies[(int)FeatureTypes.Orientation0] + entropies[(int)FeatureTypes.Orientation45] + entropies[(int)FeatureTypes.Orientation90] + entropies[(int)FeatureTypes.Orientation135];
@@ -192,8 +192,8 @@ namespace Drararen.Vision
 			for(int k = 0; k < m_conspicuityMaps.Length; k++)
 				conspMap += Utilities.ScarcityBoost(m_conspicuityMaps[k].CreateCopy());
 
-			ImageBuffer resizedMap = new ImageBuffer(m_source.Width, m_source.Height, BufferFormat.Byte8Bit);
-			Scale.FastResize(conspMap, resizedMap, DownsamplingMethod.Nearest, UpsamplingMethod.Nearest);
+			ImageBuffer resizedMap = new ImageBuffer(m_source.Width, m_source.Height, BufferFormat.FormatGrayScale);
+			Scale.FastResize(conspMap, resizedMap, DownsamplingMethod.NearestNeighbor, UpsamplingMethod.NearestNeighbor);
 
 			int size = (int)Math.Ceiling(Math.Max(m_source.Width, m_source.Height) * m_foveaSize * 2);
 			Blur.Gaussian(resizedMap, 0.3 * size / 2.0, 0.3 * size / 2.0);
@@ -207,10 +207,10 @@ namespace Drararen.Vision
 			int height = m_source.Height / m_mapsDownscaling;
 
 			for(int i = 0; i < m_featureMaps.Length; i++)
-				m_featureMaps[i] = new ImageBuffer(width, height, BufferFormat.Byte8Bit);
+				m_featureMaps[i] = new ImageBuffer(width, height, BufferFormat.FormatGrayScale);
 
 			for(int i = 0; i < m_conspicuityMaps.Length; i++)
-				m_conspicuityMaps[i] = new ImageBuffer(width, height, BufferFormat.Byte8Bit);
+				m_conspicuityMaps[i] = new ImageBuffer(width, height, BufferFormat.FormatGrayScale);
 		}
 
 		
@@ -265,22 +265,22 @@ namespace Drararen.Vision
 			if(m_retinalFilter) {
 				CenterSurroundCol csCol = new CenterSurroundCol(rgChannel, m_minScale, m_maxScale, m_surroundSize, m_lastFixation, (int)Math.Ceiling(Math.Max(m_source.Width, m_source.Height) * m_foveaSize));
 
-				csCol.SumAllScales(m_featureMaps[(int)FeatureTypes.ColorRGon], OnOff.On);
-				csCol.SumAllScales(m_featureMaps[(int)FeatureTypes.ColorRGoff], OnOff.Off);
+				csCol.SumAllScales(m_featureMaps[(int)FeatureTypes.ColorR], OnOff.On);
+				csCol.SumAllScales(m_featureMaps[(int)FeatureTypes.ColorG], OnOff.Off);
 
 				csCol = new CenterSurroundCol(byChannel, m_minScale, m_maxScale, m_surroundSize, m_lastFixation, (int)Math.Ceiling(Math.Max(m_source.Width, m_source.Height) * m_foveaSize));
 
-				csCol.SumAllScales(m_featureMaps[(int)FeatureTypes.ColorBYon], OnOff.On);
-				csCol.SumAllScales(m_featureMaps[(int)FeatureTypes.ColorBYoff], OnOff.Off);
+				csCol.SumAllScales(m_featureMaps[(int)FeatureTypes.ColorB], OnOff.On);
+				csCol.SumAllScales(m_featureMaps[(int)FeatureTypes.ColorY], OnOff.Off);
 			}
 
 			if(rgChannel != null && !m_retinalFilter) {
-				m_rgCS.SumAllScales(m_featureMaps[(int)FeatureTypes.ColorRGon], OnOff.On);
-				m_rgCS.SumAllScales(m_featureMaps[(int)FeatureTypes.ColorRGoff], OnOff.Off);
+				m_rgCS.SumAllScales(m_featureMaps[(int)FeatureTypes.ColorR], OnOff.On);
+				m_rgCS.SumAllScales(m_featureMaps[(int)FeatureTypes.ColorG], OnOff.Off);
 			}
 			if(byChannel != null && !m_retinalFilter) {
-				m_byCS.SumAllScales(m_featureMaps[(int)FeatureTypes.ColorBYon], OnOff.On);
-				m_byCS.SumAllScales(m_featureMaps[(int)FeatureTypes.ColorBYoff], OnOff.Off);
+				m_byCS.SumAllScales(m_featureMaps[(int)FeatureTypes.ColorB], OnOff.On);
+				m_byCS.SumAllScales(m_featureMaps[(int)FeatureTypes.ColorY], OnOff.Off);
 			}
 		}
 

@@ -139,7 +139,7 @@ namespace Drararen.Mesures
         {
             if (nbFrames > m_dataPoints.Length)
                 throw new Exception("nbFrames is grater than the trajectory's number of points");
-            ImageBuffer transform = new ImageBuffer(nbFrames, 1, BufferFormat.Gray8);
+            ImageBuffer transform = new ImageBuffer(nbFrames, 1, BufferFormat.FormatGrayScale);
             List<double> saccadesLength = SaccadesLength();
             for (int i = 0; i < nbFrames; i++)
             {
@@ -148,7 +148,7 @@ namespace Drararen.Mesures
 
             FourierTransform threadFour = new FourierTransform(transform);
             ImageBuffer spectralDensity = threadFour.CreateSpectralDensity();
-            ImageBuffer probaSp = new ImageBuffer(spectralDensity.Width, 1, BufferFormat.Gray8);
+            ImageBuffer probaSp = new ImageBuffer(spectralDensity.Width, 1, BufferFormat.FormatGrayScale);
             Normalize.DivideBySum(spectralDensity, probaSp);
 
             //compues spectral density entropy
