@@ -17,7 +17,7 @@ namespace Drararen.Mesures
             int indexLastPeak = 0;
             int index = 0;
             double mean = 0.0;
-            double[] entropVal = m_statsSet.GetMeanValues(MapTypes.Static);            
+            double[] entropVal = m_statsSet.GetMeanValues(MapTypes.Interest_Predator);            
             
             if (entropVal.Length == 0)
                 return 0;

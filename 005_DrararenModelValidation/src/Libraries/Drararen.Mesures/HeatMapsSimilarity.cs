@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using SharpVision;
+using System.Threading.Tasks;
 using Computation = SharpVision.Computation;
 using Filters = SharpVision.Filters;
 

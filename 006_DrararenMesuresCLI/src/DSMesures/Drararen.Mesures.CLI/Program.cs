@@ -3,8 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Drawing;
 using System.Collections.Generic;
-using Drararen.DynamicalSystems;
-using Drararen.DynamicalSystems.Models;
 using SharpVision;
 using SharpVision.Filters;
 
