@@ -96,14 +96,14 @@ namespace Drararen.Mesures
             if (nbFrames > m_dataPoints.Length)
                 throw new Exception("nbFrames is grater than the trajectory's number of points");
             MemoryStream stream = new MemoryStream();
-            DeflateStream gz = new DeflateStream(stream, CompressionMode.Compress);
+            DeflateStream gz = new DeflateStream(stream, CompressionMode.Compress, true);
 
             for (int i = 0; i < nbFrames; i++)
             {
                 gz.Write(BitConverter.GetBytes(m_dataPoints[i].X), 0, 4);
                 gz.Write(BitConverter.GetBytes(m_dataPoints[i].Y), 0, 4);
             }
-            gz.Flush();
+            gz.Close();
             ratio = (double)stream.Length / (double)(nbFrames * 2 * 4);
             return ratio;
         }
