@@ -19,6 +19,7 @@ namespace SharpVision.Capture
             {
                 m_files.AddRange(Directory.GetFiles(path, fileType));
             }
+            m_files.Sort();
             if (m_files.Count == 0)
                 throw new SharpVisionException("Directory '" + path + "' does not contain any image file...");          
             m_index = 0;
@@ -53,11 +54,12 @@ namespace SharpVision.Capture
 
         public ImageBuffer GetImage(ImageBuffer image)
         {
+            if (m_index > m_files.Count)
+                throw new EndOfStreamException();
         	image = Helper.CheckSizeAndFormat(m_image, image);
             m_image.Buffer.CopyTo(image.Buffer, 0);
-            if (m_index == m_files.Count)
-                throw new EndOfStreamException();
-            m_image = new ImageBuffer(m_files[m_index++], m_format);
+            if (m_index++ < m_files.Count)
+                m_image = new ImageBuffer(m_files[m_index - 1], m_format);
             return image;
         }
     	#endregion
