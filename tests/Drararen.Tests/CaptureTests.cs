@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Drararen.Tests
 {
-    /// <summary>SharpVision.Capture's readers, the camera ones through the stand-ins of stubs/.</summary>
+    /// <summary>SharpVision.Capture's readers: a folder through the example, the cameras through the stand-ins of stubs/.</summary>
     public class CaptureTests
     {
         static void DrawGray(string fileName, double level, ImageFormat format)
@@ -23,18 +23,17 @@ namespace Drararen.Tests
         }
 
         [Fact]
-        public void ImageFilesReaderGivesEveryImageOfTheFolderInNameOrder()
+        public void TheExampleSavesEveryImageOfAFolderInNameOrder()
         {
-            string dir = TestFiles.NewFolder();
+            string dir = TestFiles.NewFolder(), output = TestFiles.NewFolder();
             foreach (int i in new[] { 2, 0, 3, 1 })
                 DrawGray(Path.Combine(dir, "frame" + i + ".png"), 50 * (i + 1), ImageFormat.Png);
 
-            using (ImageFilesReader reader = new ImageFilesReader(dir, BufferFormat.FormatColor))
-            {
-                for (int i = 0; i < 4; i++)
-                    Assert.Equal(50 * (i + 1), reader.GetImage(null)[5, 5, RGB.G]);
-                Assert.Throws<EndOfStreamException>(() => reader.GetImage(null));
-            }
+            string example = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SharpVision.CaptureExample.exe");
+            Assert.Equal(0, AppDomain.CurrentDomain.ExecuteAssembly(example, new[] { dir, "10", output }));
+            Assert.Equal(4, Directory.GetFiles(output).Length);
+            for (int i = 0; i < 4; i++)
+                Assert.Equal(50 * (i + 1), new ImageBuffer(Path.Combine(output, "frame00" + i + ".png"))[5, 5]);
         }
 
         [Fact]
