@@ -1,0 +1,49 @@
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace Drararen.Tests
+{
+    public class CliVideoTests
+    {
+        private static string MakeVideo(string path, string lavfiGraph)
+        {
+            using (Process ffmpeg = Process.Start(new ProcessStartInfo("ffmpeg", "-v error -f lavfi -i " + lavfiGraph + " " + path) { UseShellExecute = false }))
+                ffmpeg.WaitForExit();
+            return path;
+        }
+
+        [Fact]
+        public void OneFixationLinePerFrameAndStepFollowingTheSquare()
+        {
+            // 30 frames (H.264, which holds back B-frames): a white 10x10 square on a dark 80x60
+            // background, at x = 4 + 2 * frame, y = 24
+            string dir = TestFiles.NewFolder();
+            string video = MakeVideo(Path.Combine(dir, "square.mp4"),
+                "color=c=0x202020:s=80x60:r=10:d=3[bg];color=c=white:s=10x10[sq];[bg][sq]overlay=x=4+20*t:y=24:shortest=1 -c:v libx264 -pix_fmt yuv420p");
+
+            TestFiles.Run("Drararen.CLI.exe", video, "-o", dir, "--nbStepsPerFrame=2");
+
+            string[] fixations = File.ReadAllLines(Path.Combine(dir, "square.txt")).Skip(5).ToArray();
+            Assert.Equal(60, fixations.Length);
+            for (int step = 20; step < 60; step++)
+            {
+                int[] f = fixations[step].Split(';').Select(int.Parse).ToArray();
+                int frame = step / 2;
+                Assert.InRange(f[1], 4 + 2 * frame - 8, 13 + 2 * frame + 8);
+                Assert.InRange(f[2], 24 - 8, 33 + 8);
+            }
+        }
+
+        [Fact]
+        public void MissingFileAndFileWithoutVideoGiveTheReadersErrors()
+        {
+            string dir = TestFiles.NewFolder();
+            string audio = MakeVideo(Path.Combine(dir, "tone.mp4"), "sine=f=440:d=1");
+
+            Assert.Contains("Could not find any video stream in file", TestFiles.Run("Drararen.CLI.exe", audio, "-o", dir));
+            Assert.Contains("Could not open file", TestFiles.Run("Drararen.CLI.exe", Path.Combine(dir, "missing.avi"), "-o", dir));
+        }
+    }
+}
