@@ -119,7 +119,6 @@ namespace Drararen.TestApp
 
                 }
 
-                foreach (Point refPoint in points)
                 {
                     for (int j = 0; j < points4Attractor.Length; j++)
                     {
