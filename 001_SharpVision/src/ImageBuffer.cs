@@ -98,8 +98,10 @@ namespace SharpVision
                     HdrDecoder hdrDecoder = new HdrDecoder();
                     ImageBuffer imageBuffer = hdrDecoder.DecodeHdr(fileName);
                     InitFromNoCopy(imageBuffer);
+                    GC.SuppressFinalize(imageBuffer);
                     return;
                 }
+                throw new SharpVisionException("Unsupported '" + extension + "' file extension.");
             }
             else
             {

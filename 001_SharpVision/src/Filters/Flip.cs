@@ -47,7 +47,7 @@ namespace SharpVision.Filters
                     image[pos] = image[e];
                     image[e] = tmp;
                     pos++;
-                    e--;
+                    e += (x + 1) % (stride / width) != 0 ? 1 : 1 - 2 * (stride / width);
                 }
             });
 
@@ -160,7 +160,7 @@ namespace SharpVision.Filters
                     end = stride - 1;
                     break;
                 case BufferFormat.FormatColor:
-                    halfWidth = 3 * (width / 2);
+                    halfWidth = 3 * ((width + 1) / 2);
                     end = stride - 3;
                     break;
                 default:
@@ -177,7 +177,7 @@ namespace SharpVision.Filters
                     dst[pos] = src[e];
                     dst[e] = src[pos];
                     pos++;
-                    e--;
+                    e += (x + 1) % (stride / width) != 0 ? 1 : 1 - 2 * (stride / width);
                 }
             });
 

@@ -4,7 +4,8 @@ namespace SharpVision
 {
     /// <summary>
     /// Summed-area table of an image: each value is the sum of the source values above and to the left
-    /// of it, itself included (IntegralImageR is the 45 degree rotated version).
+    /// of it, itself included (IntegralImageR is the 45 degree rotated version). Row and column -1 hold
+    /// zeros, so that a box starting on the first row or column of the buffer can be summed.
     /// </summary>
     public class IntegralImage : IDisposable
     {
@@ -96,23 +97,25 @@ namespace SharpVision
                 default:
                     throw new SharpVisionException("Unsupported ImageBuffer format.");
             }
-            m_stride = m_bufferWidth * m_nbChannels;
+            m_stride = (m_bufferWidth + 1) * m_nbChannels;
 
             if (DefaultConfig.UseMemoryPool)
-                m_buffer = MemoryPool.Pool.New<double>(m_stride * m_bufferHeight, false, out cacheExist);
+                m_buffer = MemoryPool.Pool.New<double>(m_stride * (m_bufferHeight + 1), true, out cacheExist);
             else
-                m_buffer = new double[m_stride * m_bufferHeight];
+                m_buffer = new double[m_stride * (m_bufferHeight + 1)];
 
             // Each channel: running sum along the line plus the value of the line above
+            int sourceStride = m_bufferWidth * m_nbChannels;
             for (int y = 0; y < m_bufferHeight; y++)
             {
                 for (int c = 0; c < m_nbChannels; c++)
                 {
                     double lineSum = 0;
-                    for (int i = y * m_stride + c; i < (y + 1) * m_stride; i += m_nbChannels)
+                    int i = (y + 1) * m_stride + m_nbChannels + c;
+                    for (int j = y * sourceStride + c; j < (y + 1) * sourceStride; j += m_nbChannels, i += m_nbChannels)
                     {
-                        lineSum += source[i];
-                        m_buffer[i] = lineSum + (y > 0 ? m_buffer[i - m_stride] : 0);
+                        lineSum += source[j];
+                        m_buffer[i] = lineSum + m_buffer[i - m_stride];
                     }
                 }
             }
@@ -137,7 +140,7 @@ namespace SharpVision
         {
             get
             {
-                return m_buffer[y * m_stride + x];
+                return m_buffer[(y + 1) * m_stride + x + 1];
             }
         }
 
@@ -145,7 +148,7 @@ namespace SharpVision
         {
             get
             {
-                return m_buffer[y * m_stride + 3 * x + (int)channel];
+                return m_buffer[(y + 1) * m_stride + 3 * (x + 1) + (int)channel];
             }
         }
 

@@ -397,16 +397,16 @@ namespace SharpVision.Filters {
                         double bAcc;
                         int xOffset = 0;
 
-                        for (int x = 0; x < temp.Width; x++) {
+                        for (int x = 0; x < dst.Width; x++) {
                             rAcc = 0;
                             gAcc = 0;
                             bAcc = 0;
 
                             for (int i = 0; i < kHeight; i++) {
                                 double weight = yKernel[i];
-                                rAcc += temp[x, yOffset + i, Channel.C0] * weight;
-                                gAcc += temp[x, yOffset + i, Channel.C1] * weight;
-                                bAcc += temp[x, yOffset + i, Channel.C2] * weight;
+                                rAcc += temp[xOffset, yOffset + i, Channel.C0] * weight;
+                                gAcc += temp[xOffset, yOffset + i, Channel.C1] * weight;
+                                bAcc += temp[xOffset, yOffset + i, Channel.C2] * weight;
                             }
 
                             dst[x, y, Channel.C0] = rAcc;
@@ -424,10 +424,10 @@ namespace SharpVision.Filters {
                         double acc;
                         int xOffset = 0;
 
-                        for (int x = 0; x < temp.Width; x++) {
+                        for (int x = 0; x < dst.Width; x++) {
                             acc = 0;
                             for (int i = 0; i < kHeight; i++) {
-                                acc += temp[x, yOffset + i] * yKernel[i];
+                                acc += temp[xOffset, yOffset + i] * yKernel[i];
                             }
                             dst[x, y] = acc;
 

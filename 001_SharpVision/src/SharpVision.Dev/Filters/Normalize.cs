@@ -112,9 +112,9 @@ namespace SharpVision.Filters
 
                         Parallel.For(0, nbBlocs, (_) =>
                         {
-                            int s = src.NbValues / nbBlocs;
+                            int s = src.NbPixels / nbBlocs;
                             int index = _ * s;
-                            int ei = (_ < nbBlocs - 1 ? (_ + 1) * s : src.NbValues);
+                            int ei = (_ < nbBlocs - 1 ? (_ + 1) * s : src.NbPixels);
 
                             for (int i = index; i < ei; i++)
                             {
@@ -134,7 +134,7 @@ namespace SharpVision.Filters
                     }
                     else
                     {
-                        for (int i = 0; i < src.NbValues; i++)
+                        for (int i = 0; i < src.NbPixels; i++)
                         {
                             t[0] += src[i, Channel.C0];
                             t[1] += src[i, Channel.C1];
@@ -222,9 +222,9 @@ namespace SharpVision.Filters
 
                         Parallel.For(0, nbBlocs, (_) =>
                         {
-                            int s = src.NbValues / nbBlocs;
+                            int s = src.NbPixels / nbBlocs;
                             int index = _ * s;
-                            int ei = (_ < nbBlocs - 1 ? (_ + 1) * s : src.NbValues);
+                            int ei = (_ < nbBlocs - 1 ? (_ + 1) * s : src.NbPixels);
 
                             for (int i = index; i < ei; i++)
                             {
@@ -244,7 +244,7 @@ namespace SharpVision.Filters
                     }
                     else
                     {
-                        for (int i = 0; i < src.NbValues; i++)
+                        for (int i = 0; i < src.NbPixels; i++)
                         {
                             t[0] += Math.Abs(src[i, Channel.C0]);
                             t[1] += Math.Abs(src[i, Channel.C1]);

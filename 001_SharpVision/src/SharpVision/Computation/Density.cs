@@ -21,7 +21,7 @@ namespace SharpVision.Computation
             ImageBuffer neighBorhood = new ImageBuffer(rect.Width, rect.Height, image.Format);
             for (int y = rect.Top; y < rect.Bottom; y++)
                 for (int x = rect.Left; x < rect.Right; x++)
-                    neighBorhood[y - rect.Top, x - rect.Left] = image[y, x];
+                    neighBorhood[x - rect.Left, y - rect.Top] = image[x, y];
             return Statistics.Median(neighBorhood);
         }
         /// <summary>

@@ -64,7 +64,7 @@ namespace SharpVision.Decompositions
             m_buffer = source.CreateCopy( );
             m_waveletType = type;
             m_decompositionType = decompositionType;
-            m_nbLevels = Math.Min( nbLevels, maxLevels );
+            m_nbLevels = nbLevels == -1 ? maxLevels : Math.Min( nbLevels, maxLevels );
             m_powLevel = (int) Math.Pow( 2, m_nbLevels );
 
             switch ( type )
@@ -165,15 +165,15 @@ namespace SharpVision.Decompositions
             switch ( detailType )
             {
                 case WaveletDetailType.Diagonal:
-                    decX = level + 1;
-                    decY = level + 1;
+                    decX = powLevel / 2;
+                    decY = powLevel / 2;
                     break;
                 case WaveletDetailType.Horizontal:
                     decX = 0;
-                    decY = level + 1;
+                    decY = powLevel / 2;
                     break;
                 case WaveletDetailType.Vertical:
-                    decX = level + 1;
+                    decX = powLevel / 2;
                     decY = 0;
                     break;
             }
@@ -181,18 +181,18 @@ namespace SharpVision.Decompositions
             switch ( m_buffer.Format )
             {
                 case BufferFormat.FormatGrayScale:
-                    details.ParallelFor( 0, details.Height - powLevel / 2, delegate( int y )
+                    details.ParallelFor( 0, details.Height, delegate( int y )
                     {
-                        for ( int x = 0; x < details.Width - powLevel / 2; x += powLevel )
+                        for ( int x = 0; x < details.Width; x++ )
                         {
                             details[x, y] = m_buffer[decX + x * powLevel, decY + y * powLevel];
                         }
                     } );
                     break;
                 case BufferFormat.FormatColor:
-                    details.ParallelFor( 0, details.Height - powLevel / 2, delegate( int y )
+                    details.ParallelFor( 0, details.Height, delegate( int y )
                     {
-                        for ( int x = 0; x < details.Width - powLevel / 2; x += powLevel )
+                        for ( int x = 0; x < details.Width; x++ )
                         {
                             details[x, y, Channel.C0] = m_buffer[decX + x * powLevel, decY + y * powLevel, Channel.C0];
                             details[x, y, Channel.C1] = m_buffer[decX + x * powLevel, decY + y * powLevel, Channel.C1];

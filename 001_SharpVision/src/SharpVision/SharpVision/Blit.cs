@@ -106,7 +106,7 @@ namespace SharpVision.Drawing {
 
                 Parallel.For(0, nbTasks, i => {
                     int from = i * blockSize;
-                    int to = Math.Min(nbBytes, (i + 1) * blockSize);
+                    int to = i == nbTasks - 1 ? nbBytes : (i + 1) * blockSize;
                     Buffer.BlockCopy(src.Buffer, from, dst.Buffer, from, to - from);
                 });
             }

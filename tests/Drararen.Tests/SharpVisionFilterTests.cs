@@ -1,0 +1,237 @@
+using System;
+using System.Drawing;
+using SharpVision;
+using SharpVision.Filters;
+using Xunit;
+
+namespace Drararen.Tests
+{
+    /// <summary>SharpVision's filters, scaling, geometry, pyramids and integral images.</summary>
+    [Collection("SharpVision")]
+    public class SharpVisionFilterTests
+    {
+        private static ImageBuffer Gray(int width, int height, Func<int, int, double> value)
+        {
+            ImageBuffer image = new ImageBuffer(width, height, BufferFormat.FormatGrayScale);
+            for (int y = 0; y < height; y++)
+                for (int x = 0; x < width; x++)
+                    image[x, y] = value(x, y);
+            return image;
+        }
+
+        internal static void AssertAll(ImageBuffer image, Func<int, int, double> expected, int margin = 0, int digits = 9)
+        {
+            for (int y = margin; y < image.Height - margin; y++)
+                for (int x = margin; x < image.Width - margin; x++)
+                    Assert.Equal(expected(x, y), image[x, y], digits);
+        }
+
+        [Fact]
+        public void ColorConvertGivesOpponentAndLuminanceChannels()
+        {
+            ImageBuffer rgb = new ImageBuffer(2, 1, BufferFormat.FormatColor);
+            rgb.SetPixel(0, 0, 60, 60, 60);
+            rgb.SetPixel(1, 0, 0, 0, 255);   // red (channels are B, G, R)
+
+            ImageBuffer lrgby = ColorConvert.RGB2LRGBY(rgb, null);
+            Assert.Equal(BufferColorSpace.LRGBY, lrgby.ColorSpace);
+            Assert.Equal(new double[] { 60, 127, 127, 85, 254.5, 63.25 },
+                new[] { lrgby[0, 0, LRGBY.L], lrgby[0, 0, LRGBY.RG], lrgby[0, 0, LRGBY.BY],
+                        lrgby[1, 0, LRGBY.L], lrgby[1, 0, LRGBY.RG], lrgby[1, 0, LRGBY.BY] });
+            ImageBuffer ycrcb = ColorConvert.RGB2YCrCb(rgb, null);
+            Assert.Equal(60, ycrcb[0, 0, YCrCb.Y], 9);
+            Assert.Equal(128, ycrcb[0, 0, YCrCb.Cr], 9);
+            Assert.Equal(0.299 * 255, ColorConvert.RGB2Grayscale(rgb, null, true)[1, 0], 9);
+            Assert.Equal(85, ColorConvert.RGB2Grayscale(rgb, null, false)[1, 0], 9);
+            Assert.Throws<SharpVisionException>(() => ColorConvert.RGB2YCrCb(lrgby, null));
+            Assert.Throws<SharpVisionException>(() => ColorConvert.XYZ2Lab(rgb, null));
+        }
+
+        [Fact]
+        public void BlursOfAConstantImageAreThatConstant()
+        {
+            ImageBuffer gray = Gray(9, 7, (x, y) => 7);
+            AssertAll(Blur.FastBox(gray, null, 3, 3), (x, y) => 7);
+            AssertAll(Blur.Box(gray, gray.CreateFrom(), 5, 3), (x, y) => 7);
+            AssertAll(Blur.Gaussian(gray, gray.CreateFrom(), 1.0, 1.0), (x, y) => 7);
+            ImageBuffer colour = new ImageBuffer(9, 7, BufferFormat.FormatColor);
+            colour.Fill(7, 8, 9);
+            ImageBuffer blurred = Blur.FastBox(colour, null, 3, 5);
+            Assert.Equal(new double[] { 7, 8, 9 }, new[] { blurred[0, 6, Channel.C0], blurred[4, 3, Channel.C1], blurred[8, 0, Channel.C2] });
+        }
+
+        [Fact]
+        public void BoxBlurAveragesTheNeighbourhoodWithItsBorderMode()
+        {
+            ImageBuffer spot = Gray(7, 7, (x, y) => x == 3 && y == 3 ? 9 : 0);
+            AssertAll(Blur.FastBox(spot, null, 3, 3), (x, y) => Math.Abs(x - 3) <= 1 && Math.Abs(y - 3) <= 1 ? 1 : 0);
+            ImageBuffer ramp = Gray(7, 5, (x, y) => x * x + 3 * y);
+            ImageBuffer box = Blur.Box(ramp, ramp.CreateFrom(), 3, 3);
+            AssertAll(Blur.FastBox(ramp, null, 3, 3), (x, y) => box[x, y]);
+            ImageBuffer corner = Blur.FastBox(Gray(5, 5, (x, y) => 9), null, 3, 3, BorderMode.Fill);
+            Assert.Equal(4, corner[0, 0], 9);
+            Assert.Equal(6, corner[2, 0], 9);
+            Assert.Equal(9, corner[2, 2], 9);
+        }
+
+        [Fact]
+        public void ConvolutionFollowsTheKernelLayoutAndStep()
+        {
+            ImageBuffer ramp = Gray(8, 6, (x, y) => x + 10 * y);
+            Kernel left = Kernel.FromArray(new double[,] { { 0, 0, 0 }, { 1, 0, 0 }, { 0, 0, 0 } });
+            AssertAll(Convolve.WithKernel(ramp, ramp.CreateFrom(), left), (x, y) => Math.Max(x - 1, 0) + 10 * y);
+            AssertAll(Convolve.WithKernel(ramp, ramp.CreateFrom(), Kernel.Build3x3Laplacian4()), (x, y) => 0, 1);
+
+            SeparableKernel smooth = SeparableKernel.FromArrays(new double[] { 1, 2, 1 }, new double[] { 1, 2, 1 }, KernelNormalization.Sum);
+            Assert.Equal(0.25, smooth[1, 1], 12);
+            AssertAll(Convolve.WithSeparableKernel(ramp, ramp.CreateFrom(), smooth), (x, y) => x + 10 * y, 1);
+
+            ImageBuffer half = new ImageBuffer(4, 3, BufferFormat.FormatGrayScale);
+            Convolve.WithSeparableKernel(ramp, half, SeparableKernel.BuildBox(2, 2, KernelNormalization.None));
+            AssertAll(half, (x, y) => 2 * x + 0.5 + 10 * (2 * y + 0.5));
+            Convolve.WithSeparableKernel(ramp, half, SeparableKernel.Build1x3YDerivative(KernelNormalization.None));
+            AssertAll(half, (x, y) => y == 0 ? -10 : -20);
+            Convolve.WithSeparableKernel(ramp, half, SeparableKernel.Build3x1XDerivative(KernelNormalization.None));
+            AssertAll(half, (x, y) => x == 0 ? -1 : -2);
+            Assert.Throws<SharpVisionException>(() => Convolve.WithKernel(ramp, new ImageBuffer(5, 4, BufferFormat.FormatGrayScale), left));
+        }
+
+        [Fact]
+        public void GradientOfARampIsItsSlope()
+        {
+            ImageBuffer ramp = Gray(8, 8, (x, y) => 2 * x + 5 * y);
+            Gradient sobel = new Gradient(ramp, GradientType.Sobel3x3);
+            AssertAll(sobel.X, (x, y) => -4, 1);
+            AssertAll(sobel.Y, (x, y) => -10, 1);
+            Gradient simple = new Gradient(ramp, GradientType.Derivative2x1);
+            Assert.Equal(-2, simple.X[3, 3], 9);
+            Assert.Equal(-5, simple.Y[3, 3], 9);
+            Assert.Throws<SharpVisionException>(() => new Gradient(ramp, (GradientType)9));
+        }
+
+        [Fact]
+        public void ThresholdsKeepOrDropValuesAroundTheLevel()
+        {
+            ImageBuffer ramp = Gray(6, 1, (x, y) => x);
+            AssertAll(Threshold.Binary(ramp, ramp.CreateFrom(), 3), (x, y) => x >= 3 ? 1 : 0);
+            AssertAll(Threshold.BinaryInv(ramp, ramp.CreateFrom(), 3), (x, y) => x <= 3 ? 1 : 0);
+            AssertAll(Threshold.Mask(ramp, ramp.CreateFrom(), 3), (x, y) => x >= 3 ? x : 0);
+            ImageBuffer spot = Gray(7, 7, (x, y) => x == 3 && y == 3 ? 9 : 1);
+            ImageBuffer adaptive = Threshold.Adaptive(spot, spot.CreateFrom(), 3, DownsamplingMethod.Box, 1, 0);
+            Assert.Equal(new double[] { 1, 0, 1 }, new[] { adaptive[3, 3], adaptive[2, 3], adaptive[0, 0] });
+            ImageBuffer colour = new ImageBuffer(6, 1, BufferFormat.FormatColor);
+            Assert.Throws<SharpVisionException>(() => Threshold.Binary(colour, colour, 3));
+            Assert.Throws<SharpVisionException>(() => Threshold.Adaptive(spot, spot.CreateFrom(), 3, DownsamplingMethod.NearestNeighbor, 1, 0));
+        }
+
+        [Fact]
+        public void NormalizeStretchesClipsAndDividesBySums()
+        {
+            ImageBuffer ramp = Gray(5, 2, (x, y) => x + 5 * y);   // 0..9
+            AssertAll(Normalize.MinMax(ramp, null, -1, 1), (x, y) => -1 + (x + 5 * y) * 2 / 9.0);
+            AssertAll(Normalize.Clip(ramp, null, 2, 6), (x, y) => Math.Min(Math.Max(x + 5 * y, 2), 6));
+            AssertAll(Normalize.DivideBySum(ramp, ramp.CreateFrom()), (x, y) => (x + 5 * y) / 45.0);
+            ImageBuffer centred = ramp.CreateFrom();
+            Normalize.MeanStdDev(ramp, centred, 10, 2);
+            Assert.Equal(10, SharpVision.Computation.Statistics.Mean(centred), 9);
+            Assert.Equal(2, SharpVision.Computation.Statistics.StandardDeviation(centred), 9);
+
+            foreach (int width in new[] { 4, 120 })   // the second one is summed in parallel
+            {
+                ImageBuffer colour = new ImageBuffer(width, 100, BufferFormat.FormatColor);
+                colour.Fill(1, 2, -4);
+                double n = colour.NbPixels;
+                ImageBuffer bySum = Normalize.DivideBySum(colour, colour.CreateFrom());
+                Assert.Equal(new double[] { 1 / (2 * n), 1 / n }, new[] { bySum[0, 0, Channel.C0], bySum[3, 2, Channel.C1] });
+                Assert.Equal(2 / (4 * n), Normalize.DivideBySumOfAbs(colour, colour.CreateFrom())[1, 1, Channel.C1], 12);
+            }
+        }
+
+        [Fact]
+        public void ScalingResamplesByTheRequestedMethod()
+        {
+            ImageBuffer blocks = Gray(8, 6, (x, y) => x + 10 * y);
+            ImageBuffer half = new ImageBuffer(4, 3, BufferFormat.FormatGrayScale);
+            AssertAll(Scale.Down2x(blocks, half, DownsamplingMethod.NearestNeighbor), (x, y) => 2 * x + 20 * y);
+            AssertAll(Scale.Down2x(blocks, half, DownsamplingMethod.Box), (x, y) => 2 * x + 0.5 + 10 * (2 * y + 0.5));
+            AssertAll(Scale.FastResize(blocks, half, DownsamplingMethod.Box, UpsamplingMethod.Bilinear), (x, y) => 2 * x + 0.5 + 10 * (2 * y + 0.5));
+            ImageBuffer twice = new ImageBuffer(16, 12, BufferFormat.FormatGrayScale);
+            AssertAll(Scale.Resize(blocks, twice, DownsamplingMethod.Box, UpsamplingMethod.NearestNeighbor), (x, y) => x / 2 + 10 * (y / 2));
+            AssertAll(Scale.Resize(blocks, twice, DownsamplingMethod.Box, UpsamplingMethod.Bilinear), (x, y) => x / 2.0 + 5 * y, 1);
+            Assert.Throws<SharpVisionException>(() => Scale.Down2x(blocks, new ImageBuffer(6, 3, BufferFormat.FormatGrayScale), DownsamplingMethod.Box));
+        }
+
+        [Fact]
+        public void FlipsMirrorPixelsWithTheirChannels()
+        {
+            ImageBuffer colour = new ImageBuffer(3, 2, BufferFormat.FormatColor);
+            colour.ForEachPixel(i => { colour[i, Channel.C0] = i; colour[i, Channel.C1] = 10 + i; colour[i, Channel.C2] = 20 + i; });
+            ImageBuffer copy = Flip.XAxis(colour, null);
+            Flip.XAxis(colour);
+            foreach (ImageBuffer flipped in new[] { copy, colour })
+                for (int y = 0; y < 2; y++)
+                    for (int x = 0; x < 3; x++)
+                    {
+                        int i = y * 3 + 2 - x;
+                        Assert.Equal(new double[] { i, 10 + i, 20 + i },
+                            new[] { flipped[x, y, Channel.C0], flipped[x, y, Channel.C1], flipped[x, y, Channel.C2] });
+                    }
+            ImageBuffer gray = Gray(3, 3, (x, y) => x + 3 * y);
+            AssertAll(Flip.YAxis(gray, null), (x, y) => x + 3 * (2 - y));
+            AssertAll(Flip.XAxis(gray, null), (x, y) => 2 - x + 3 * y);
+        }
+
+        [Fact]
+        public void GeometricTransformsMovePixelsWhereTheyBelong()
+        {
+            ImageBuffer image = Gray(5, 5, (x, y) => 1 + x + 5 * y);
+            AssertAll(GeometricTransform.Translate(image, null, 2, -1, BorderMode.Fill), (x, y) => x >= 2 && y < 4 ? 1 + (x - 2) + 5 * (y + 1) : 0);
+            AssertAll(GeometricTransform.Rotate(image, null, 180, new Point(2, 2), BorderMode.Replicate, UpsamplingMethod.Bilinear),
+                (x, y) => 1 + (4 - x) + 5 * (4 - y), 0, 5);
+            ImageBuffer colour = new ImageBuffer(8, 8, BufferFormat.FormatColor);
+            colour.Fill(3, 4, 5);
+            ImageBuffer small = GeometricTransform.Scale(colour, null, 0.5, 0.5, BorderMode.Fill, UpsamplingMethod.Bilinear, DownsamplingMethod.Box);
+            Assert.Equal(new double[] { 3, 0, 5, 0 }, new[] { small[3, 3, Channel.C0], small[0, 0, Channel.C0], small[4, 4, Channel.C2], small[7, 2, Channel.C2] });
+        }
+
+        [Fact]
+        public void PyramidLevelsHalveTheImage()
+        {
+            ImageBuffer image = Gray(16, 12, (x, y) => x + 16 * y);
+            Pyramid box = Pyramid.BuildBox(image, 10);
+            Assert.Equal(4, box.NbLevels);
+            Assert.Equal(new[] { 2, 1 }, new[] { box[3].Width, box[3].Height });
+            AssertAll(box[1], (x, y) => 2 * x + 0.5 + 16 * (2 * y + 0.5));
+            AssertAll(Pyramid.BuildNN(image, 2)[1], (x, y) => 2 * x + 32 * y);
+            Assert.Equal(3, Pyramid.BuildGaussian(image, -1).NbLevels);
+            Assert.Throws<SharpVisionException>(() => box[4]);
+
+            ImageBuffer constant = Gray(16, 16, (x, y) => 6);
+            Pyramid fromIntegral = Pyramid.BuildBox(Pyramid.CreateCompatibleIntegralImage(constant, 3, 1), 3);
+            for (int i = 0; i < 3; i++)
+                AssertAll(fromIntegral[i], (x, y) => 6);
+            ImageBuffer sum = new ImageBuffer(16, 16, BufferFormat.FormatGrayScale);
+            fromIntegral.SumAllScales(sum, UpsamplingMethod.Bilinear, DownsamplingMethod.Box);
+            AssertAll(sum, (x, y) => 18);
+        }
+
+        [Fact]
+        public void IntegralImagesGiveBoxSums()
+        {
+            ImageBuffer image = Gray(9, 7, (x, y) => (x * 7 + y * 3) % 5);
+            ImageBuffer viaIntegral = image.CreateFrom();
+            Blur.FastBox(new IntegralImage(image, 2, BorderMode.Replicate), viaIntegral, 3, 3);
+            ImageBuffer direct = Blur.FastBox(image, null, 3, 3, BorderMode.Replicate);
+            AssertAll(viaIntegral, (x, y) => direct[x, y]);
+
+            ImageBuffer colour = new ImageBuffer(9, 7, BufferFormat.FormatColor);
+            colour.Fill(1, 2, 3);
+            Assert.Equal(3 * 3 * 2, new IntegralImage(colour, 2).GetRectSum(4, 3, 3, 3, Channel.C1), 9);
+
+            ImageBuffer constant = Gray(12, 12, (x, y) => 5);
+            ImageBuffer rotated = new ImageBuffer(12, 12, BufferFormat.FormatGrayScale);
+            Blur.FastBox(new IntegralImageR(constant, 4, BorderMode.Replicate), rotated, 2, 2);
+            AssertAll(rotated, (x, y) => 5);
+        }
+    }
+}
