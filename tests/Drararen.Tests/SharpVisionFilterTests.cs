@@ -43,6 +43,18 @@ namespace Drararen.Tests
             Assert.Equal(128, ycrcb[0, 0, YCrCb.Cr], 9);
             Assert.Equal(0.299 * 255, ColorConvert.RGB2Grayscale(rgb, null, true)[1, 0], 9);
             Assert.Equal(85, ColorConvert.RGB2Grayscale(rgb, null, false)[1, 0], 9);
+            ImageBuffer hues = new ImageBuffer(5, 1, BufferFormat.FormatColor);
+            hues.SetPixel(0, 0, 0, 0, 255);
+            hues.SetPixel(1, 0, 0, 255, 0);
+            hues.SetPixel(2, 0, 255, 0, 0);
+            hues.SetPixel(3, 0, 128, 0, 255);
+            hues.SetPixel(4, 0, 50, 200, 100);
+            ImageBuffer hsv = ColorConvert.RGB2HSV(hues, null);
+            double[] expected = { 0, 120, 240, 360 - 128 * 60 / 255.0, 100 };
+            for (int x = 0; x < 5; x++)
+                Assert.Equal(expected[x], hsv[x, 0, HSV.H], 9);
+            Assert.Equal(0.75, hsv[4, 0, HSV.S], 12);
+            Assert.Equal(200, hsv[4, 0, HSV.V]);
             Assert.Throws<SharpVisionException>(() => ColorConvert.RGB2YCrCb(lrgby, null));
             Assert.Throws<SharpVisionException>(() => ColorConvert.XYZ2Lab(rgb, null));
         }

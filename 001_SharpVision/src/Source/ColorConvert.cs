@@ -487,18 +487,18 @@ namespace SharpVision.Filters {
 
                     switch (maxChannel) {
                         case Channel.C2:
-                            dst[i, Channel.C0] = (src[i, Channel.C1] - src[i, Channel.C0]) * 60.0 / dst[i, Channel.C1];
+                            dst[i, Channel.C0] = (src[i, Channel.C1] - src[i, Channel.C0]) * 60.0 / (dst[i, Channel.C2] - src[i, minChannel]);
                             break;
                         case Channel.C1:
-                            dst[i, Channel.C0] = 180.0 + (src[i, Channel.C0] - src[i, Channel.C2]) * 60.0 / dst[i, Channel.C1];
+                            dst[i, Channel.C0] = 120.0 + (src[i, Channel.C0] - src[i, Channel.C2]) * 60.0 / (dst[i, Channel.C2] - src[i, minChannel]);
                             break;
                         case Channel.C0:
-                            dst[i, Channel.C0] = 240.0 + (src[i, Channel.C2] - src[i, Channel.C1]) * 60.0 / dst[i, Channel.C1];
+                            dst[i, Channel.C0] = 240.0 + (src[i, Channel.C2] - src[i, Channel.C1]) * 60.0 / (dst[i, Channel.C2] - src[i, minChannel]);
                             break;
                     }
 
                     if (dst[i, Channel.C0] < 0) {
-                        dst[i, Channel.C0] = 360.0 - dst[i, Channel.C0];
+                        dst[i, Channel.C0] = 360.0 + dst[i, Channel.C0];
                     }
                 }
                 else {
