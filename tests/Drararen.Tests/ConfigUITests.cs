@@ -9,11 +9,6 @@ namespace Drararen.Tests
 {
     public class ConfigUITests
     {
-        private static T Field<T>(SystemParametersPanel panel, string name) where T : Control
-        {
-            return (T)panel.Controls.Find(name, true)[0];
-        }
-
         [Fact]
         public void SerializedPanelIsAParametersFileAndDeserializeShowsItsValuesAgain()
         {
@@ -37,9 +32,9 @@ namespace Drararen.Tests
 
             SystemParametersPanel shown = new SystemParametersPanel();
             shown.Deserialize(File.ReadAllText(file));
-            Assert.Equal(50m, Field<NumericUpDown>(shown, "numberOfIterations").Value);
-            Assert.Equal(0.3m, Field<NumericUpDown>(shown, "foveaSize").Value);
-            Assert.True(Field<RadioButton>(shown, "fixationHysteresis").Checked);
+            Assert.Equal(50m, TestFiles.Find<NumericUpDown>(shown, "numberOfIterations").Value);
+            Assert.Equal(0.3m, TestFiles.Find<NumericUpDown>(shown, "foveaSize").Value);
+            Assert.True(TestFiles.Find<RadioButton>(shown, "fixationHysteresis").Checked);
             Assert.Equal(File.ReadAllText(file), shown.Serialize());
         }
 
@@ -61,13 +56,13 @@ namespace Drararen.Tests
             Assert.Equal(FixationMethod.Max, vs.FixationMethod);
             Assert.Equal(0.25, heatMap.FoveaSize);
 
-            Field<RadioButton>(panel, "fixationHysteresis").Checked = true;
+            TestFiles.Find<RadioButton>(panel, "fixationHysteresis").Checked = true;
             Assert.Equal(FixationMethod.Hysteresis, vs.FixationMethod);
-            Assert.True(Field<NumericUpDown>(panel, "hysteresisThreshold").Enabled);
-            Field<RadioButton>(panel, "fixationMax").Checked = true;
+            Assert.True(TestFiles.Find<NumericUpDown>(panel, "hysteresisThreshold").Enabled);
+            TestFiles.Find<RadioButton>(panel, "fixationMax").Checked = true;
             Assert.Equal(FixationMethod.Max, vs.FixationMethod);
-            Assert.False(Field<NumericUpDown>(panel, "hysteresisThreshold").Enabled);
-            Field<NumericUpDown>(panel, "foveaSize").Value = 0.2m;
+            Assert.False(TestFiles.Find<NumericUpDown>(panel, "hysteresisThreshold").Enabled);
+            TestFiles.Find<NumericUpDown>(panel, "foveaSize").Value = 0.2m;
             Assert.Equal(0.2, vs.Maps.FoveaSize);
             Assert.Equal(0.2, heatMap.FoveaSize);
         }

@@ -16,11 +16,6 @@ namespace Drararen.Tests
 {
     public class TestAppTests
     {
-        private static T Find<T>(Form form, string name) where T : Control
-        {
-            return (T)form.Controls.Find(name, true)[0];
-        }
-
         [Fact]
         public void OptionsRoundTripThroughTheDialogOkAndCancelSavesNothing()
         {
@@ -32,26 +27,26 @@ namespace Drararen.Tests
                 string file = Path.Combine(Application.UserAppDataPath, "Options.xml");
                 using (OptionsForm form = new OptionsForm(Options.Load()))
                 {
-                    Assert.Equal(0.5m, Find<NumericUpDown>(form, "minHeatMapBlend").Value);
-                    Assert.True(Find<CheckBox>(form, "applyColoMapBox").Checked);
-                    CheckedListBox maps = Find<CheckedListBox>(form, "displayMapsList");
+                    Assert.Equal(0.5m, TestFiles.Find<NumericUpDown>(form, "minHeatMapBlend").Value);
+                    Assert.True(TestFiles.Find<CheckBox>(form, "applyColoMapBox").Checked);
+                    CheckedListBox maps = TestFiles.Find<CheckedListBox>(form, "displayMapsList");
                     Assert.Equal(maps.Items.Count, maps.CheckedItems.Count);
 
                     // checked while hidden: the folder dialogs open only on a visible form
-                    Find<CheckBox>(form, "saveDebugFrames").Checked = true;
-                    Find<CheckBox>(form, "saveDebugLogs").Checked = true;
+                    TestFiles.Find<CheckBox>(form, "saveDebugFrames").Checked = true;
+                    TestFiles.Find<CheckBox>(form, "saveDebugLogs").Checked = true;
                     form.Show();
-                    Find<CheckBox>(form, "applyColoMapBox").Checked = false;
-                    Find<CheckBox>(form, "forgettingHeatmapBox").Checked = true;
-                    Find<CheckBox>(form, "separateImage").Checked = true;
-                    Find<CheckBox>(form, "onlyLastFrame").Checked = true;
-                    Find<TextBox>(form, "debugFolder").Text = "/tmp/debug";
-                    Find<NumericUpDown>(form, "minHeatMapBlend").Value = 0.3m;
-                    Find<NumericUpDown>(form, "nbHeatFrames").Value = 12;
-                    Find<NumericUpDown>(form, "nbStepsPerFrame").Value = 3;
+                    TestFiles.Find<CheckBox>(form, "applyColoMapBox").Checked = false;
+                    TestFiles.Find<CheckBox>(form, "forgettingHeatmapBox").Checked = true;
+                    TestFiles.Find<CheckBox>(form, "separateImage").Checked = true;
+                    TestFiles.Find<CheckBox>(form, "onlyLastFrame").Checked = true;
+                    TestFiles.Find<TextBox>(form, "debugFolder").Text = "/tmp/debug";
+                    TestFiles.Find<NumericUpDown>(form, "minHeatMapBlend").Value = 0.3m;
+                    TestFiles.Find<NumericUpDown>(form, "nbHeatFrames").Value = 12;
+                    TestFiles.Find<NumericUpDown>(form, "nbStepsPerFrame").Value = 3;
                     for (int i = 0; i < maps.Items.Count; i++)
                         maps.SetItemChecked(i, (string)maps.Items[i] == "IntensityOn" || (string)maps.Items[i] == "HeatMap");
-                    Find<Button>(form, "okButton").PerformClick();
+                    TestFiles.Find<Button>(form, "okButton").PerformClick();
                     Assert.Equal(DialogResult.OK, form.DialogResult);
                 }
 
@@ -66,13 +61,13 @@ namespace Drararen.Tests
                 using (OptionsForm form = new OptionsForm(saved))
                 {
                     form.Show();
-                    Assert.Equal(0.3m, Find<NumericUpDown>(form, "minHeatMapBlend").Value);
-                    Assert.Equal(3m, Find<NumericUpDown>(form, "nbStepsPerFrame").Value);
-                    Assert.True(Find<CheckBox>(form, "forgettingHeatmapBox").Checked);
-                    Assert.Equal(new[] { "IntensityOn", "HeatMap" }, Find<CheckedListBox>(form, "displayMapsList").CheckedItems.Cast<string>());
-                    Find<CheckBox>(form, "separateImage").Checked = false;
-                    Find<NumericUpDown>(form, "nbHeatFrames").Value = 40;
-                    Find<Button>(form, "cancelButton").PerformClick();
+                    Assert.Equal(0.3m, TestFiles.Find<NumericUpDown>(form, "minHeatMapBlend").Value);
+                    Assert.Equal(3m, TestFiles.Find<NumericUpDown>(form, "nbStepsPerFrame").Value);
+                    Assert.True(TestFiles.Find<CheckBox>(form, "forgettingHeatmapBox").Checked);
+                    Assert.Equal(new[] { "IntensityOn", "HeatMap" }, TestFiles.Find<CheckedListBox>(form, "displayMapsList").CheckedItems.Cast<string>());
+                    TestFiles.Find<CheckBox>(form, "separateImage").Checked = false;
+                    TestFiles.Find<NumericUpDown>(form, "nbHeatFrames").Value = 40;
+                    TestFiles.Find<Button>(form, "cancelButton").PerformClick();
                     Assert.Equal(DialogResult.Cancel, form.DialogResult);
                 }
                 Assert.Equal(bytes, File.ReadAllBytes(file));

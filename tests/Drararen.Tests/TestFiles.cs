@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Windows.Forms;
 using SharpVision;
 
 namespace Drararen.Tests
@@ -26,6 +27,12 @@ namespace Drararen.Tests
                         image.SetPixel(x, y, b, g, r);
             image.Save(path);
             return path;
+        }
+
+        /// <summary>The control of that name among the children of a form or panel.</summary>
+        public static T Find<T>(Control parent, string name) where T : Control
+        {
+            return (T)parent.Controls.Find(name, true)[0];
         }
 
         /// <summary>Runs one of the programs of bin/ under Mono and returns what it printed.</summary>
