@@ -55,6 +55,27 @@ namespace Drararen.Tests
                 Assert.Equal(expected[x], hsv[x, 0, HSV.H], 9);
             Assert.Equal(0.75, hsv[4, 0, HSV.S], 12);
             Assert.Equal(200, hsv[4, 0, HSV.V]);
+            ImageBuffer hls = ColorConvert.RGB2HLS(hues, null);
+            Assert.Equal(new double[] { 0, 127.5, 1, 100, 125, 0.6 },
+                new[] { hls[0, 0, HLS.H], hls[0, 0, HLS.L], hls[0, 0, HLS.S], hls[4, 0, HLS.H], hls[4, 0, HLS.L], hls[4, 0, HLS.S] }, (a, b) => Math.Abs(a - b) < 1e-9);
+
+            // the one-argument calls convert in place and agree with the two-argument ones
+            ImageBuffer pixel = new ImageBuffer(1, 1, BufferFormat.FormatColor);
+            pixel.SetPixel(0, 0, 50, 200, 100);
+            ImageBuffer xyz = ColorConvert.RGB2XYZ(pixel, null);
+            ImageBuffer lms = ColorConvert.XYZ2LMS(xyz, null);
+            foreach (var (source, convert, convertInPlace) in new (ImageBuffer, Func<ImageBuffer, ImageBuffer, ImageBuffer>, Func<ImageBuffer, ImageBuffer>)[] {
+                (pixel, ColorConvert.RGB2YCrCb, ColorConvert.RGB2YCrCb), (pixel, ColorConvert.RGB2XYZ, ColorConvert.RGB2XYZ),
+                (pixel, ColorConvert.RGB2YUV, ColorConvert.RGB2YUV), (pixel, ColorConvert.RGB2HSV, ColorConvert.RGB2HSV),
+                (pixel, ColorConvert.RGB2HLS, ColorConvert.RGB2HLS), (xyz, ColorConvert.XYZ2Luv, ColorConvert.XYZ2Luv),
+                (xyz, ColorConvert.XYZ2Lab, ColorConvert.XYZ2Lab), (xyz, ColorConvert.XYZ2LMS, ColorConvert.XYZ2LMS),
+                (lms, ColorConvert.LMS2AC1C2, ColorConvert.LMS2AC1C2) })
+            {
+                ImageBuffer expectedPixel = convert(source, null);
+                ImageBuffer inPlace = convertInPlace(source.CreateCopy());
+                foreach (Channel c in new[] { Channel.C0, Channel.C1, Channel.C2 })
+                    Assert.Equal(expectedPixel[0, 0, c], inPlace[0, 0, c], 9);
+            }
             Assert.Throws<SharpVisionException>(() => ColorConvert.RGB2YCrCb(lrgby, null));
             Assert.Throws<SharpVisionException>(() => ColorConvert.XYZ2Lab(rgb, null));
         }
@@ -143,6 +164,8 @@ namespace Drararen.Tests
             AssertAll(Normalize.MinMax(ramp, null, -1, 1), (x, y) => -1 + (x + 5 * y) * 2 / 9.0);
             AssertAll(Normalize.Clip(ramp, null, 2, 6), (x, y) => Math.Min(Math.Max(x + 5 * y, 2), 6));
             AssertAll(Normalize.DivideBySum(ramp, ramp.CreateFrom()), (x, y) => (x + 5 * y) / 45.0);
+            ImageBuffer oneThree = Gray(2, 1, (x, y) => 1 + 2 * x);
+            AssertAll(Normalize.DivideByMaxSum(oneThree, oneThree.CreateFrom()), (x, y) => 0.25 + 0.5 * x);
             ImageBuffer centred = ramp.CreateFrom();
             Normalize.MeanStdDev(ramp, centred, 10, 2);
             Assert.Equal(10, SharpVision.Computation.Statistics.Mean(centred), 9);
@@ -156,6 +179,9 @@ namespace Drararen.Tests
                 ImageBuffer bySum = Normalize.DivideBySum(colour, colour.CreateFrom());
                 Assert.Equal(new double[] { 1 / (2 * n), 1 / n }, new[] { bySum[0, 0, Channel.C0], bySum[3, 2, Channel.C1] });
                 Assert.Equal(2 / (4 * n), Normalize.DivideBySumOfAbs(colour, colour.CreateFrom())[1, 1, Channel.C1], 12);
+                colour.Fill(1, 2, 3);
+                ImageBuffer byMaxSum = Normalize.DivideByMaxSum(colour, colour.CreateFrom());
+                Assert.Equal(new double[] { 1 / (3 * n), 1 / n }, new[] { byMaxSum[0, 0, Channel.C0], byMaxSum[2, 1, Channel.C2] }, (a, b) => Math.Abs(a - b) < 1e-12);
             }
         }
 
@@ -204,6 +230,8 @@ namespace Drararen.Tests
             colour.Fill(3, 4, 5);
             ImageBuffer small = GeometricTransform.Scale(colour, null, 0.5, 0.5, BorderMode.Fill, UpsamplingMethod.Bilinear, DownsamplingMethod.Box);
             Assert.Equal(new double[] { 3, 0, 5, 0 }, new[] { small[3, 3, Channel.C0], small[0, 0, Channel.C0], small[4, 4, Channel.C2], small[7, 2, Channel.C2] });
+            ImageBuffer smallGray = GeometricTransform.Scale(Gray(8, 8, (x, y) => 3), null, 0.5, 0.5, BorderMode.Fill, UpsamplingMethod.Bilinear, DownsamplingMethod.Box);
+            AssertAll(smallGray, (x, y) => x >= 2 && x < 6 && y >= 2 && y < 6 ? 3 : 0);
         }
 
         [Fact]

@@ -13,8 +13,9 @@ namespace Drararen.Tests
     [Collection("SharpVision")]
     public class SharpVisionImageTests
     {
-        // Writes a 10x8 Radiance file: row 0 run-length coded (one pixel repeated), the others flat;
-        // pixel (x, y) of the flat rows is R=128 G=64 B=32 with exponent 128 + (x + y) % 4.
+        // Writes a 10x8 Radiance file: row 0 run-length coded (one pixel repeated), row 1 in the newer
+        // run-length scanline (runs of R, G and B, literal exponents), the others flat;
+        // pixel (x, y) of rows 1 to 7 is R=128 G=64 B=32 with exponent 128 + (x + y) % 4.
         internal static string WriteHdr(string dir, string header)
         {
             string file = Path.Combine(dir, "test.hdr");
@@ -23,9 +24,13 @@ namespace Drararen.Tests
                 byte[] head = System.Text.Encoding.ASCII.GetBytes(header + "\n\n-Y 8 +X 10\n");
                 fs.Write(head, 0, head.Length);
                 fs.Write(new byte[] { 128, 64, 32, 130, 1, 1, 1, 9 }, 0, 8);
+                fs.Write(new byte[] { 2, 2, 0, 10, 138, 128, 138, 64, 138, 32, 10 }, 0, 11);
                 for (int y = 1; y < 8; y++)
                     for (int x = 0; x < 10; x++)
-                        fs.Write(new byte[] { 128, 64, 32, (byte)(128 + (x + y) % 4) }, 0, 4);
+                        if (y == 1)
+                            fs.WriteByte((byte)(128 + (x + y) % 4));
+                        else
+                            fs.Write(new byte[] { 128, 64, 32, (byte)(128 + (x + y) % 4) }, 0, 4);
             }
             return file;
         }

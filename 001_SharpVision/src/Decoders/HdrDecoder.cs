@@ -108,6 +108,43 @@ namespace SharpVision.Codecs.Decoders
                         }
                         while (count < ib.Width && stream.Position < stream.Length);
                     }
+                    // run-length scanline: after 2, 2 and the width, each component R, G, B, E in turn for the whole line
+                    else
+                    {
+                        byte[] components = new byte[4 * ib.Width];
+
+                        for (int c = 0; c < 4; c++)
+                        {
+                            int x = 0;
+
+                            while (x < ib.Width && stream.Position < stream.Length)
+                            {
+                                int count = stream.ReadByte();
+
+                                // a run of count - 128 copies of the next byte
+                                if (count > 128)
+                                {
+                                    byte value = (byte)stream.ReadByte();
+                                    for (count -= 128; count > 0; count--)
+                                        components[c * ib.Width + x++] = value;
+                                }
+                                // count literal bytes
+                                else
+                                {
+                                    for (; count > 0; count--)
+                                        components[c * ib.Width + x++] = (byte)stream.ReadByte();
+                                }
+                            }
+                        }
+
+                        for (int x = 0; x < ib.Width; x++)
+                        {
+                            scanline[x].R = components[x];
+                            scanline[x].G = components[ib.Width + x];
+                            scanline[x].B = components[2 * ib.Width + x];
+                            scanline[x].E = components[3 * ib.Width + x];
+                        }
+                    }
 
                     WriteScanline(scanline, ib, line_count++);
                 }

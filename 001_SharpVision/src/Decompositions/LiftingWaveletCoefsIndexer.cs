@@ -19,24 +19,24 @@ namespace SharpVision.Decompositions
 
             m_source = source;
             m_level = nbLevels;
-            m_powLevel = (int)Math.Pow(2, nbLevels+1);
+            m_powLevel = (int)Math.Pow(2, nbLevels);
         }
 
-        internal LiftingWaveletCoefsIndexer(ImageBuffer source, WaveletDetailType type, int level) : this(source, level)
+        internal LiftingWaveletCoefsIndexer(ImageBuffer source, WaveletDetailType type, int level) : this(source, level + 1)
         {
             m_type = type;
 
             switch (type)
             {
                 case WaveletDetailType.Diagonal:
-                    decX = level + 1;
-                    decY = level + 1;
+                    decX = m_powLevel / 2;
+                    decY = m_powLevel / 2;
                     break;
                 case WaveletDetailType.Horizontal:
-                    decY = level + 1;
+                    decY = m_powLevel / 2;
                     break;
                 case WaveletDetailType.Vertical:
-                    decX = level + 1;
+                    decX = m_powLevel / 2;
                     break;
             }
         }

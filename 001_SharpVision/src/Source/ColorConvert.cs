@@ -185,11 +185,14 @@ namespace SharpVision.Filters {
             }
 
             dst.ForEachPixel(delegate(int i) {
-                var Y = 0.299 * src[i, Channel.C2] + 0.587 * src[i, Channel.C1] + 0.114 * src[i, Channel.C0];
+                var r = src[i, Channel.C2];
+                var g = src[i, Channel.C1];
+                var b = src[i, Channel.C0];
+                var Y = 0.299 * r + 0.587 * g + 0.114 * b;
 
                 dst[i, Channel.C0] = Y;
-                dst[i, Channel.C1] = (src[i, Channel.C2] - Y) * 0.713 + 128.0;
-                dst[i, Channel.C2] = (src[i, Channel.C0] - Y) * 0.564 + 128.0;
+                dst[i, Channel.C1] = (r - Y) * 0.713 + 128.0;
+                dst[i, Channel.C2] = (b - Y) * 0.564 + 128.0;
             }, true);
 
             dst.m_colorSpace = BufferColorSpace.YCrCb;
@@ -249,12 +252,12 @@ namespace SharpVision.Filters {
             }
 
             dst.ForEachPixel(delegate(int i) {
-                dst[i, Channel.C0] = 0.412411 * src[i, Channel.C2] + 0.357585 * src[i, Channel.C1]
-                                     + 0.180454 * src[i, Channel.C0];
-                dst[i, Channel.C1] = 0.212649 * src[i, Channel.C2] + 0.715169 * src[i, Channel.C1]
-                                     + 0.072182 * src[i, Channel.C0];
-                dst[i, Channel.C2] = 0.019332 * src[i, Channel.C2] + 0.119195 * src[i, Channel.C1]
-                                     + 0.950390 * src[i, Channel.C0];
+                var r = src[i, Channel.C2];
+                var g = src[i, Channel.C1];
+                var b = src[i, Channel.C0];
+                dst[i, Channel.C0] = 0.412411 * r + 0.357585 * g + 0.180454 * b;
+                dst[i, Channel.C1] = 0.212649 * r + 0.715169 * g + 0.072182 * b;
+                dst[i, Channel.C2] = 0.019332 * r + 0.119195 * g + 0.950390 * b;
             }, true);
 
             dst.m_colorSpace = BufferColorSpace.XYZ;
@@ -278,11 +281,12 @@ namespace SharpVision.Filters {
             }
 
             dst.ForEachPixel(delegate(int i) {
-                dst[i, Channel.C0] = 0.299 * src[i, Channel.C2] + 0.587 * src[i, Channel.C1] + 0.114 * src[i, Channel.C0];
-                dst[i, Channel.C1] = -0.147 * src[i, Channel.C2] - 0.289 * src[i, Channel.C1]
-                                     + 0.437 * src[i, Channel.C0];
-                dst[i, Channel.C2] = 0.615 * src[i, Channel.C2] - 0.514 * src[i, Channel.C1]
-                                     + 0.312 * src[i, Channel.C0];
+                var r = src[i, Channel.C2];
+                var g = src[i, Channel.C1];
+                var b = src[i, Channel.C0];
+                dst[i, Channel.C0] = 0.299 * r + 0.587 * g + 0.114 * b;
+                dst[i, Channel.C1] = -0.147 * r - 0.289 * g + 0.437 * b;
+                dst[i, Channel.C2] = 0.615 * r - 0.514 * g + 0.312 * b;
             }, true);
 
             dst.m_colorSpace = BufferColorSpace.YUV;
@@ -306,9 +310,12 @@ namespace SharpVision.Filters {
             }
 
             dst.ForEachPixel(delegate(int i) {
-                dst[i, Channel.C0] = L_F(src[i, Channel.C1]);
-                dst[i, Channel.C1] = 500.0 * (Lab_F(src[i, Channel.C0] / 0.950456) - Lab_F(src[i, Channel.C1]));
-                dst[i, Channel.C2] = 200.0 * (Lab_F(src[i, Channel.C1]) - Lab_F(src[i, Channel.C2] / 1.088754));
+                var x = src[i, Channel.C0];
+                var y = src[i, Channel.C1];
+                var z = src[i, Channel.C2];
+                dst[i, Channel.C0] = L_F(y);
+                dst[i, Channel.C1] = 500.0 * (Lab_F(x / 0.950456) - Lab_F(y));
+                dst[i, Channel.C2] = 200.0 * (Lab_F(y) - Lab_F(z / 1.088754));
             }, true);
 
             dst.m_colorSpace = BufferColorSpace.Lab;
@@ -353,9 +360,12 @@ namespace SharpVision.Filters {
             }
 
             dst.ForEachPixel(delegate(int i) {
-                dst[i, Channel.C0] = L_F(src[i, Channel.C1]);
-                dst[i, Channel.C1] = 13.0 * (LUv_F(src[i, Channel.C0], src[i, Channel.C1], src[i, Channel.C2]) - Un);
-                dst[i, Channel.C2] = 13.0 * (LuV_F(src[i, Channel.C0], src[i, Channel.C1], src[i, Channel.C2]) - Vn);
+                var x = src[i, Channel.C0];
+                var y = src[i, Channel.C1];
+                var z = src[i, Channel.C2];
+                dst[i, Channel.C0] = L_F(y);
+                dst[i, Channel.C1] = 13.0 * (LUv_F(x, y, z) - Un);
+                dst[i, Channel.C2] = 13.0 * (LuV_F(x, y, z) - Vn);
             }, true);
 
             dst.m_colorSpace = BufferColorSpace.Luv;
@@ -386,11 +396,12 @@ namespace SharpVision.Filters {
             }
 
             dst.ForEachPixel(delegate(int i) {
-                dst[i, Channel.C0] = 0.15514 * src[i, Channel.C0] + 0.54312 * src[i, Channel.C1]
-                                     - 0.03286 * src[i, Channel.C2];
-                dst[i, Channel.C1] = -0.15514 * src[i, Channel.C0] + 0.45684 * src[i, Channel.C1]
-                                     + 0.03286 * src[i, Channel.C2];
-                dst[i, Channel.C2] = 0.0 * src[i, Channel.C0] + 0.0 * src[i, Channel.C1] + 0.00801 * src[i, Channel.C2];
+                var x = src[i, Channel.C0];
+                var y = src[i, Channel.C1];
+                var z = src[i, Channel.C2];
+                dst[i, Channel.C0] = 0.15514 * x + 0.54312 * y - 0.03286 * z;
+                dst[i, Channel.C1] = -0.15514 * x + 0.45684 * y + 0.03286 * z;
+                dst[i, Channel.C2] = 0.0 * x + 0.0 * y + 0.00801 * z;
             }, true);
 
             dst.m_colorSpace = BufferColorSpace.LMS;
@@ -414,11 +425,13 @@ namespace SharpVision.Filters {
             }
 
             dst.ForEachPixel(delegate(int i) {
-                dst[i, Channel.C0] = 22.6
-                                     * (0.612 * Math.Log(src[i, Channel.C0]) + 0.369 * Math.Log(src[i, Channel.C1])
-                                        + 0.019 * Math.Log(src[i, Channel.C2]));
-                dst[i, Channel.C1] = 64.0 * (Math.Log(src[i, Channel.C0]) - Math.Log(src[i, Channel.C1]));
-                dst[i, Channel.C2] = 10.0 * (Math.Log(src[i, Channel.C0]) - Math.Log(src[i, Channel.C2]));
+                var l = Math.Log(src[i, Channel.C0]);
+                var m = Math.Log(src[i, Channel.C1]);
+                var s = Math.Log(src[i, Channel.C2]);
+
+                dst[i, Channel.C0] = 22.6 * (0.612 * l + 0.369 * m + 0.019 * s);
+                dst[i, Channel.C1] = 64.0 * (l - m);
+                dst[i, Channel.C2] = 10.0 * (l - s);
             }, true);
 
             dst.m_colorSpace = BufferColorSpace.AC1C2;
@@ -480,20 +493,25 @@ namespace SharpVision.Filters {
 
                 GetRGBMinMax(src, i, out minChannel, out maxChannel);
 
+                var r = src[i, Channel.C2];
+                var g = src[i, Channel.C1];
+                var b = src[i, Channel.C0];
+                var min = src[i, minChannel];
+
                 dst[i, Channel.C2] = src[i, maxChannel];
 
                 if (dst[i, Channel.C2] != 0) {
-                    dst[i, Channel.C1] = (dst[i, Channel.C2] - src[i, minChannel]) / dst[i, Channel.C2];
+                    dst[i, Channel.C1] = (dst[i, Channel.C2] - min) / dst[i, Channel.C2];
 
                     switch (maxChannel) {
                         case Channel.C2:
-                            dst[i, Channel.C0] = (src[i, Channel.C1] - src[i, Channel.C0]) * 60.0 / (dst[i, Channel.C2] - src[i, minChannel]);
+                            dst[i, Channel.C0] = (g - b) * 60.0 / (dst[i, Channel.C2] - min);
                             break;
                         case Channel.C1:
-                            dst[i, Channel.C0] = 120.0 + (src[i, Channel.C0] - src[i, Channel.C2]) * 60.0 / (dst[i, Channel.C2] - src[i, minChannel]);
+                            dst[i, Channel.C0] = 120.0 + (b - r) * 60.0 / (dst[i, Channel.C2] - min);
                             break;
                         case Channel.C0:
-                            dst[i, Channel.C0] = 240.0 + (src[i, Channel.C2] - src[i, Channel.C1]) * 60.0 / (dst[i, Channel.C2] - src[i, minChannel]);
+                            dst[i, Channel.C0] = 240.0 + (r - g) * 60.0 / (dst[i, Channel.C2] - min);
                             break;
                     }
 
@@ -533,26 +551,36 @@ namespace SharpVision.Filters {
 
                 GetRGBMinMax(src, i, out minChannel, out maxChannel);
 
-                dst[i, Channel.C1] = (src[i, maxChannel] + src[i, minChannel]) / 2.0;
+                var r = src[i, Channel.C2];
+                var g = src[i, Channel.C1];
+                var b = src[i, Channel.C0];
+                var max = src[i, maxChannel];
+                var min = src[i, minChannel];
+
+                dst[i, Channel.C1] = (max + min) / 2.0;
 
                 if (dst[i, Channel.C1] != 0) {
-                    if (dst[i, Channel.C1] < 0.5) {
-                        dst[i, Channel.C2] = (src[i, maxChannel] - src[i, minChannel]) / (src[i, maxChannel] + src[i, minChannel]);
+                    if (dst[i, Channel.C1] <= 127.5) {
+                        dst[i, Channel.C2] = (max - min) / (max + min);
                     }
                     else {
-                        dst[i, Channel.C2] = (src[i, maxChannel] - src[i, minChannel]) / (2.0 - (src[i, maxChannel] + src[i, minChannel]));
+                        dst[i, Channel.C2] = (max - min) / (510.0 - (max + min));
                     }
 
                     switch (maxChannel) {
                         case Channel.C2:
-                            dst[i, Channel.C0] = (src[i, Channel.C1] - src[i, Channel.C0]) * 60.0 / dst[i, Channel.C1];
+                            dst[i, Channel.C0] = (g - b) * 60.0 / (max - min);
                             break;
                         case Channel.C1:
-                            dst[i, Channel.C0] = 180.0 + (src[i, Channel.C0] - src[i, Channel.C2]) * 60.0 / dst[i, Channel.C1];
+                            dst[i, Channel.C0] = 120.0 + (b - r) * 60.0 / (max - min);
                             break;
                         case Channel.C0:
-                            dst[i, Channel.C0] = 240.0 + (src[i, Channel.C2] - src[i, Channel.C1]) * 60.0 / dst[i, Channel.C1];
+                            dst[i, Channel.C0] = 240.0 + (r - g) * 60.0 / (max - min);
                             break;
+                    }
+
+                    if (dst[i, Channel.C0] < 0) {
+                        dst[i, Channel.C0] = 360.0 + dst[i, Channel.C0];
                     }
                 }
                 else {

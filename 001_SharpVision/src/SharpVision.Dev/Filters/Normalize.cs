@@ -344,23 +344,23 @@ namespace SharpVision.Filters
 
                         Parallel.For(0, nbBlocs, (_) =>
                         {
-                            int s = src.NbValues / nbBlocs;
+                            int s = src.NbPixels / nbBlocs;
                             int index = _ * s;
-                            int ei = (_ < nbBlocs - 1 ? (_ + 1) * s : src.NbValues);
+                            int ei = (_ < nbBlocs - 1 ? (_ + 1) * s : src.NbPixels);
 
                             for (int i = index; i < ei; i++)
                             {
-                                if (src[i] > 0.0)
+                                if (src[i, Channel.C0] > 0.0)
                                     temp.posTemp0[_] += src[i, Channel.C0];
                                 else
-                                    temp.negTemp0[_] += src[i];
+                                    temp.negTemp0[_] += src[i, Channel.C0];
 
-                                if (src[i + 1] > 0.0)
+                                if (src[i, Channel.C1] > 0.0)
                                     temp.posTemp1[_] += src[i, Channel.C1];
                                 else
                                     temp.negTemp1[_] += src[i, Channel.C1];
 
-                                if (src[i + 2] > 0.0)
+                                if (src[i, Channel.C2] > 0.0)
                                     temp.posTemp2[_] += src[i, Channel.C2];
                                 else
                                     temp.negTemp2[_] += src[i, Channel.C2];
@@ -380,19 +380,19 @@ namespace SharpVision.Filters
                     }
                     else
                     {
-                        for (int i = 0; i < src.NbValues; i++)
+                        for (int i = 0; i < src.NbPixels; i++)
                         {
-                            if (src[i] > 0.0)
+                            if (src[i, Channel.C0] > 0.0)
                                 pos[0] += src[i, Channel.C0];
                             else
-                                neg[0] += src[i];
+                                neg[0] += src[i, Channel.C0];
 
-                            if (src[i + 1] > 0.0)
+                            if (src[i, Channel.C1] > 0.0)
                                 pos[1] += src[i, Channel.C1];
                             else
                                 neg[1] += src[i, Channel.C1];
 
-                            if (src[i + 2] > 0.0)
+                            if (src[i, Channel.C2] > 0.0)
                                 pos[2] += src[i, Channel.C2];
                             else
                                 neg[2] += src[i, Channel.C2];

@@ -210,15 +210,30 @@ namespace SharpVision.Filters
             int decX = (temp.Width - dst.Width) / 2 > 0 ? (temp.Width - dst.Width) / 2 : 0;
             int decY = (temp.Height - dst.Height) / 2 > 0 ? (temp.Height - dst.Height) / 2 : 0;
 
-            dst.ForEachLine(y =>
+            switch (src.Format)
             {
-                for (int i = 0; i < dst.Width; i++)
-                {
-                    dst[i, y, Channel.C0] = temp[i + decX, y + decY, Channel.C0];
-                    dst[i, y, Channel.C1] = temp[i + decX, y + decY, Channel.C1];
-                    dst[i, y, Channel.C2] = temp[i + decX, y + decY, Channel.C2];
-                }
-            });
+                case BufferFormat.FormatColor:
+                    dst.ForEachLine(y =>
+                    {
+                        for (int i = 0; i < dst.Width; i++)
+                        {
+                            dst[i, y, Channel.C0] = temp[i + decX, y + decY, Channel.C0];
+                            dst[i, y, Channel.C1] = temp[i + decX, y + decY, Channel.C1];
+                            dst[i, y, Channel.C2] = temp[i + decX, y + decY, Channel.C2];
+                        }
+                    });
+                    break;
+
+                case BufferFormat.FormatGrayScale:
+                    dst.ForEachLine(y =>
+                    {
+                        for (int i = 0; i < dst.Width; i++)
+                        {
+                            dst[i, y] = temp[i + decX, y + decY];
+                        }
+                    });
+                    break;
+            }
 
             return dst;
         }
