@@ -77,7 +77,7 @@ namespace Drararen.DynSys
 
         public void Add(T data, String nameID, String typeID)
         {
-            if (m_namesTypesIdx.ContainsKey(nameID + typeID))
+            if (m_namesTypesIdx.ContainsKey(nameID + "\0" + typeID))
             {
                 throw new Exception("Data with name and type : '" + nameID + ", " + typeID + "' already exist.");
             }
@@ -96,7 +96,7 @@ namespace Drararen.DynSys
             }
             m_typesIdx[typeID].Add(tmp);
 
-            m_namesTypesIdx[nameID + typeID] = tmp;
+            m_namesTypesIdx[nameID + "\0" + typeID] = tmp;
         }
 
         public List<DataMap<T>?> GetFromName(String nameID)
@@ -106,7 +106,7 @@ namespace Drararen.DynSys
 
         public DataMap<T>? GetFromNameAndType(String nameID, String typeID)
         {
-            return m_namesTypesIdx[nameID+typeID];
+            return m_namesTypesIdx[nameID + "\0" + typeID];
         }
 
         public List<DataMap<T>?> GetFromType(String typeID)

@@ -282,14 +282,14 @@ namespace Drararen.CLI
 			
 			foreach (string fileName in fileList)
 			{
-				Console.WriteLine("Processing  file "+(nbProcessedSimul+1)+"/"+fileList.Count+" : "+fileName);				
+				Console.WriteLine("Processing  file "+(nbProcessedSimul/settings.repeat+1)+"/"+fileList.Count+" : "+fileName);				
 
 				for (int i=0;i<settings.repeat;i++)
 				{
 					if (!((i==0)&&(nbProcessedSimul==0)))
 					{
-						estimatedTime = FormatTime(TimeSpan.FromMilliseconds(fileList.Count*settings.repeat*time.ElapsedMilliseconds/(nbProcessedSimul*settings.repeat+i)));
-						speed = " ("+(1000*(nbProcessedSimul*settings.repeat+i)*(settings.nbHeatingIterations+settings.nbIterations)/(time.ElapsedMilliseconds))+" fps)";
+						estimatedTime = FormatTime(TimeSpan.FromMilliseconds(fileList.Count*settings.repeat*time.ElapsedMilliseconds/nbProcessedSimul));
+						speed = " ("+(1000*nbProcessedSimul*(settings.nbHeatingIterations+settings.nbIterations)/(time.ElapsedMilliseconds))+" fps)";
 					}
 					Console.WriteLine("Running  simulation "+(i+1)+"/"+settings.repeat);
 					Console.WriteLine("Time elapsed: "+FormatTime(time.Elapsed)+" / "+estimatedTime+speed);
@@ -476,6 +476,8 @@ namespace Drararen.CLI
 					}
 					else
 					{
+						outputFile.Dispose();
+						File.Delete(outputFileName);
 						if (videoReader==null)
 						{
 							// creating output file
