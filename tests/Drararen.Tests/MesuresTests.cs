@@ -54,6 +54,12 @@ namespace Drararen.Tests
             SharpVision.Computation.Statistics.Max(mean, out max);
             Assert.True(Math.Abs(max.X - 40) < 15 && Math.Abs(max.Y - 80) < 15, max.ToString());
             Assert.True(File.Exists(Path.Combine(m_results.Folder, "StdDevHeatMap-disc.png")));
+            // a run with one fixation and a run with none: the standard deviation, like the mean, is half the first map
+            HeatMapsSimilarity runs = new HeatMapsSimilarity(0.15);
+            runs.AddDataPoints(new DataPoints("a", new Size(20, 20), new Size(20, 20), new[] { new Point(10, 10) }));
+            runs.AddDataPoints(new DataPoints("b", new Size(20, 20), new Size(20, 20), new Point[0]));
+            ImageBuffer halfMap = runs.BuildMeanHeatMap(), stdDev = runs.BuildStdDevHeatMap();
+            Assert.All(Enumerable.Range(0, 400), i => Assert.Equal(halfMap[i], stdDev[i], 9));
             string[] variation = m_results.Measures().Single().Split(';');
             Assert.Equal(" Mean Cross Correlation", variation[1]);
             Assert.InRange(double.Parse(variation[2]), 0.5, 1.0);

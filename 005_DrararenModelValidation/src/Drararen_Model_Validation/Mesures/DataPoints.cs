@@ -41,11 +41,11 @@ namespace Drararen.Mesures
                 }
                 sr.ReadLine();
 
-                do
+                while (!sr.EndOfStream)
                 {
                     string[] data = sr.ReadLine().Split(';');
                     readPoints.Add((new Point(Convert.ToInt32(data[1]), Convert.ToInt32(data[2]))));
-                } while (!sr.EndOfStream);
+                }
 
                 m_points = readPoints.ToArray();                
             }

@@ -47,7 +47,7 @@ namespace Drararen.Mesures
                 } while (index < entropVal.Length && entropVal[index] <= mean);
 
                 j++;
-            } while (indexLastPeak != index && j < 1000);
+            } while (indexLastPeak != index && index < entropVal.Length && j < 1000);
 
             return indexLastPeak;
         }

@@ -31,7 +31,7 @@ namespace Drararen.Mesures
 
                 int entries = Enum.GetValues(typeof(MapTypes)).Length;
 
-                do
+                while (!sr.EndOfStream)
                 {
                     double[] min = new double[entries];                        
                     double[] max = new double[entries];
@@ -54,7 +54,7 @@ namespace Drararen.Mesures
                     }
 
                     m_stats.Add(new DynSysStats(min, max, avg, entrop));
-                } while (!sr.EndOfStream);
+                }
             }
         }
 

@@ -70,7 +70,8 @@ namespace Drararen.Mesures
             E = E / (double)m_heatMapSet.Count;
             E_carre = E_carre / (double)m_heatMapSet.Count;
 
-            ImageBuffer stdDevHeatMap = E_carre - (E * E);
+            // variance = E[X^2] - E[X]^2, clamped at 0 against rounding, then its square root
+            ImageBuffer stdDevHeatMap = Computation.Maths.Pow(Computation.Maths.Max(E_carre - (E * E), 0), 0.5);
             return stdDevHeatMap;
         }
 
@@ -447,10 +448,12 @@ namespace Drararen.Mesures
                     }
                 }
                 if (groundTruthPoints[j].Length != 0)
+                {
                     nss = nss / groundTruthPoints[j].Length;
 
-                meanNSS += nss;
-                cpt++;
+                    meanNSS += nss;
+                    cpt++;
+                }
             }
 
             if (cpt != 0)

@@ -137,8 +137,8 @@ namespace Drararen.Mesures
         /// <returns>The entropy in [0,1]</returns>
         public double SaccadesLengthFourierEntropy(int nbFrames)
         {
-            if (nbFrames > m_dataPoints.Length)
-                throw new Exception("nbFrames is grater than the trajectory's number of points");
+            if (nbFrames >= m_dataPoints.Length)
+                throw new Exception("nbFrames is grater than the trajectory's number of saccades");
             ImageBuffer transform = new ImageBuffer(nbFrames, 1, BufferFormat.FormatGrayScale);
             List<double> saccadesLength = SaccadesLength();
             for (int i = 0; i < nbFrames; i++)
@@ -159,8 +159,8 @@ namespace Drararen.Mesures
                     entropy = entropy + probaSp[i] * Math.Log(probaSp[i], 2);
             }
 
-            // normalized = entropy / entropy_max
-            return -entropy / Math.Log(spectralDensity.Width, 2);
+            // normalized = entropy / entropy_max (one frame: a single frequency, no entropy)
+            return spectralDensity.Width > 1 ? -entropy / Math.Log(spectralDensity.Width, 2) : 0;
         }
     }
 }
