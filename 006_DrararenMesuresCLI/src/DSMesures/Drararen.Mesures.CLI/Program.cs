@@ -52,6 +52,8 @@ namespace Drararen.Mesures.CLI
             for (int i = 1; i < args.Length; i++)
             {
                 string[] parts=args[i].Split('=');
+                if (parts.Length < 2 && (parts[0] == "--foveaSize" || parts[0] == "--compareTo" || parts[0] == "--imageCoverageWithStep" || parts[0] == "--trajectoryStatsWithStep"))
+                    throw new Exception("Missing value for command line option : " + args[i]);
                 switch (parts[0])
                 {
                     case "--foveaSize":
@@ -59,6 +61,8 @@ namespace Drararen.Mesures.CLI
                         break;
                     case "--outputFile":
                     case "-o":
+                        if (i + 1 >= args.Length)
+                            throw new Exception("Missing file name for command line option : " + args[i]);
                         outputFile = args[i + 1];
                         dir = Path.GetDirectoryName(outputFile);
                         i++;
@@ -376,7 +380,7 @@ namespace Drararen.Mesures.CLI
                             string[] ips;
                             int nips;
                             Point[] tmp;
-                            do
+                            while(!str.EndOfStream)
                             {
                                 line = str.ReadLine();
                                 ips = line.Split(new Char[]{' ', '\t'});
@@ -388,7 +392,7 @@ namespace Drararen.Mesures.CLI
                                     tmp[j].X = Convert.ToInt32(ips[j*3]);
                                     tmp[j].Y = Convert.ToInt32(ips[j*3+1]);
                                 }
-                            }while(!str.EndOfStream);
+                            }
                         }
                         return ret;
         }
