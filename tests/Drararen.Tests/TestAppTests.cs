@@ -57,6 +57,15 @@ namespace Drararen.Tests
                         saved.NbHeatFrames, saved.NbStepsPerFrame });
                 Assert.Equal(new[] { "IntensityOn", "HeatMap" }, saved.DisplayedMaps);
 
+                // unchecking one of the two keeps the folder the other still uses
+                foreach (string box in new[] { "saveDebugFrames", "saveDebugLogs" })
+                    using (OptionsForm form = new OptionsForm(saved))
+                    {
+                        form.Show();
+                        TestFiles.Find<CheckBox>(form, box).Checked = false;
+                        Assert.Equal("/tmp/debug", TestFiles.Find<TextBox>(form, "debugFolder").Text);
+                    }
+
                 byte[] bytes = File.ReadAllBytes(file);
                 using (OptionsForm form = new OptionsForm(saved))
                 {

@@ -51,9 +51,10 @@ namespace Drararen.TestApp
             if (File.Exists(filePath))
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(Options));
-                StreamReader s = new StreamReader(filePath);
-                opt = serializer.Deserialize(s) as Options;
-                s.Dispose();
+                using (StreamReader s = new StreamReader(filePath))
+                {
+                    opt = serializer.Deserialize(s) as Options;
+                }
             }
             else
             {

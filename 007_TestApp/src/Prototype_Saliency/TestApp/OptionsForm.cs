@@ -72,7 +72,8 @@ namespace Drararen.TestApp
                 }
                 else
                 {
-                    debugFolder.Text = "";
+                    if (!saveDebugLogs.Checked)
+                        debugFolder.Text = "";
                     onlyLastFrame.Enabled = false;
                     onlyLastFrame.Checked = false;
                 }
@@ -153,7 +154,8 @@ namespace Drararen.TestApp
                 }
                 else
                 {
-                    debugFolder.Text = "";
+                    if (!saveDebugFrames.Checked)
+                        debugFolder.Text = "";
                 }
             }
         }
