@@ -303,9 +303,9 @@ namespace Drararen.Vision
                     m_retinaSize * scaleFactor); // height
 
                 visibleZone.X = visibleZone.X * dest.Width / m_originalWidth;
-                visibleZone.Y = visibleZone.Y * dest.Width / m_originalWidth;
+                visibleZone.Y = visibleZone.Y * dest.Height / m_originalHeight;
                 visibleZone.Width = visibleZone.Width * dest.Width / m_originalWidth;
-                visibleZone.Height = visibleZone.Height * dest.Width / m_originalWidth;
+                visibleZone.Height = visibleZone.Height * dest.Height / m_originalHeight;
                 visibleZone.Intersect(new Rectangle(0, 0, dest.Width, dest.Height));
 
                 if (scaleX == 1.0 && scaleY == 1.0)

@@ -128,13 +128,13 @@ namespace Drararen.Vision
 		/// <param name="image">The image.</param>
 		public void Update(ImageBuffer image)
 		{
-			if (image != null && m_fixationPoint.X == -1 && m_fixationPoint.Y == -1)
+			if (image != null && ((m_fixationPoint.X == -1 && m_fixationPoint.Y == -1) || m_fixationPoint.X >= image.Width || m_fixationPoint.Y >= image.Height))
 			{
 				m_fixationPoint = new Point(image.Width / 2, image.Height / 2);
 			}
 
 			m_maps.Update(image, m_fixationPoint);
-			if (m_topDown.FeedbackMap == null) m_topDown.SetMapsSize(new Size(m_maps.GetConspicuityMap(ConspicuityTypes.Intensity).Width, Maps.GetConspicuityMap(ConspicuityTypes.Intensity).Height));
+			if (m_topDown.FeedbackMap == null || m_topDown.FeedbackMap.Map.Width != m_maps.GetConspicuityMap(ConspicuityTypes.Intensity).Width || m_topDown.FeedbackMap.Map.Height != m_maps.GetConspicuityMap(ConspicuityTypes.Intensity).Height) m_topDown.SetMapsSize(new Size(m_maps.GetConspicuityMap(ConspicuityTypes.Intensity).Width, Maps.GetConspicuityMap(ConspicuityTypes.Intensity).Height));
 			m_topDown.Update();
 
 			Stopwatch elapsed = new Stopwatch(); elapsed.Start();
@@ -163,7 +163,7 @@ namespace Drararen.Vision
 
 			double fixation = m_attention.GetMap(MapTypes.Interest_Predator)[m_fixationPoint.X / mapsDownscaling, m_fixationPoint.Y / mapsDownscaling];
 			double maxThreshold = (1 + m_hysteresisThreshold);
-			p.X *= m_maps.MapsDownscaling; p.Y *= m_maps.MapsDownscaling;
+			p.X *= mapsDownscaling; p.Y *= mapsDownscaling;
 			if (!(p.X == 0 && p.Y == 0))
 			{
 				if ((m_fixationMethod == FixationMethod.Hysteresis && max > maxThreshold * fixation) 

@@ -74,12 +74,14 @@ namespace Drararen.Vision
 			if (maxVal != 0)
 			{
 				for (int i = 0; i < mapInfos.Length; i++)
-					mapInfos[i].Entropy = mapInfos[i].Entropy / maxVal;
+					if (mapInfos[i] != null)
+						mapInfos[i].Entropy = mapInfos[i].Entropy / maxVal;
 			}
 			else
 			{
 				for (int i = 0; i < mapInfos.Length; i++)
-					mapInfos[i].Entropy = 1;
+					if (mapInfos[i] != null)
+						mapInfos[i].Entropy = 1;
 			}
 		}
 

@@ -84,7 +84,12 @@ namespace Drararen.Vision
     public double MaxValue
     {
       get { return m_maxValue; }
-      set { m_maxValue = value; }
+      set
+      {
+        m_maxValue = value;
+        if (m_solver != null)
+          m_solver.MaxValue = value;
+      }
     }
     // Time step of the dynamical system solver
     public double TimeStep

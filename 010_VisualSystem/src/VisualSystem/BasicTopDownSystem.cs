@@ -86,7 +86,7 @@ namespace Drararen.Vision
 					Scale.FastResize(((1+fd*Normalize.MinMax(m_retinalMap.GetMap(), m_retinalMap.GetMap().CreateFrom(), 0.0,1.0)) ) / (1+fd), m_feedbackMap.Map, DownsamplingMethod.Box, UpsamplingMethod.Bilinear);
 				else
 					// Favor unvisited areas
-					Scale.FastResize(1+fd*(1 - Normalize.MinMax(m_retinalMap.GetMap(), m_retinalMap.GetMap().CreateFrom(), 0.0,1.0))/(1+fd), m_feedbackMap.Map, DownsamplingMethod.Box, UpsamplingMethod.Bilinear);	
+					Scale.FastResize((1+fd*(1 - Normalize.MinMax(m_retinalMap.GetMap(), m_retinalMap.GetMap().CreateFrom(), 0.0,1.0)))/(1+fd), m_feedbackMap.Map, DownsamplingMethod.Box, UpsamplingMethod.Bilinear);	
 			}
 		}
 

@@ -84,7 +84,7 @@ namespace Drararen.Vision
 				lChannel = IBtemp.GetChannel(0);
 				rgChannel = IBtemp.GetChannel(1);
 				byChannel = IBtemp.GetChannel(2);
-				if(m_previousFrame == null) m_previousFrame = lChannel.CreateCopy();
+				if(m_previousFrame == null || m_previousFrame.Width != lChannel.Width || m_previousFrame.Height != lChannel.Height) m_previousFrame = lChannel.CreateCopy();
 
 
 				// These Actions run in parallel because they are independant
@@ -203,8 +203,8 @@ namespace Drararen.Vision
 		#region Private Methods
 		private void AllocateMemory()
 		{
-			int width = m_source.Width / m_mapsDownscaling;
-			int height = m_source.Height / m_mapsDownscaling;
+			int width = m_source.Width / Math.Max(m_mapsDownscaling, 1);
+			int height = m_source.Height / Math.Max(m_mapsDownscaling, 1);
 
 			for(int i = 0; i < m_featureMaps.Length; i++)
 				m_featureMaps[i] = new ImageBuffer(width, height, BufferFormat.FormatGrayScale);
