@@ -48,8 +48,8 @@ struct source
 void *vidcap_initialize(void) { return calloc(1, 1); }
 void vidcap_destroy(void *state) { free(state); }
 
-/* The caller passes the (unused) driver description by value */
-void *vidcap_sapi_acquire(void *state, struct vidcap_sapi_info info) { return state ? calloc(1, 1) : NULL; }
+/* info: the driver to acquire, NULL (as the caller passes) for the default one; this camera has one driver */
+void *vidcap_sapi_acquire(void *state, const struct vidcap_sapi_info *info) { return state ? calloc(1, 1) : NULL; }
 int vidcap_sapi_release(void *sapi) { free(sapi); return 0; }
 
 /* Returns the number of sources */

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using SharpVision;
 using SharpVision.Capture;
 using Xunit;
@@ -92,7 +93,22 @@ namespace Drararen.Tests
                 Assert.Equal(48, second.Height);
                 Assert.True(first[63, 0, RGB.R] > 200 && first[0, 0, RGB.R] < 50);
                 Assert.Contains(Enumerable.Range(0, first.NbValues), i => first[i] != second[i]);
+                Assert.Throws<SharpVisionException>(() => reader.GetImage(new ImageBuffer(32, 24, BufferFormat.FormatColor)));
+                reader.Dispose(); // and again by the using block
             }
+            // a disposed reader can be collected (made on a thread of its own, whose stack holds no stale copy)
+            WeakReference disposed = null;
+            Thread thread = new Thread(() =>
+            {
+                LibVidCapReader reader = new LibVidCapReader(0, 64, 48);
+                reader.Dispose();
+                disposed = new WeakReference(reader);
+            });
+            thread.Start();
+            thread.Join();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            Assert.False(disposed.IsAlive);
         }
     }
 }

@@ -201,7 +201,7 @@ namespace SharpVision.Capture
 		/// <param name="info"></param>
 		/// <returns></returns>
 		[DllImport("libvidcap.dll", CallingConvention = CallingConvention.Cdecl)]
-		public static extern int vidcap_sapi_enumerate(System.IntPtr vidcap_state, int index, [Out] vidcap_sapi_info info);
+		public static extern int vidcap_sapi_enumerate(System.IntPtr vidcap_state, int index, out vidcap_sapi_info info);
 		
 		/// <summary>
 		/// Acquires the given video capture driver.
@@ -209,10 +209,10 @@ namespace SharpVision.Capture
 		/// source must already be available for enumeration (see above)
 		/// </summary>
 		/// <param name="vidcap_state"></param>
-		/// <param name="info"></param>
+		/// <param name="info">a vidcap_sapi_info*, IntPtr.Zero for the default driver</param>
 		/// <returns></returns>
 		[DllImport("libvidcap.dll", CallingConvention = CallingConvention.Cdecl)]
-		public static extern System.IntPtr vidcap_sapi_acquire(System.IntPtr vidcap_state, [Out] vidcap_sapi_info info);
+		public static extern System.IntPtr vidcap_sapi_acquire(System.IntPtr vidcap_state, System.IntPtr info);
 		
 		/// <summary>
 		/// Releases a video capture driver and releases acquired resources
@@ -365,8 +365,8 @@ namespace SharpVision.Capture
 		/// initialized.
 		/// </summary>
 		/// <param name="fourcc"></param>
-		/// <returns></returns>
+		/// <returns>the const char*, to read with Marshal.PtrToStringAnsi</returns>
 		[DllImport("libvidcap.dll", CallingConvention = CallingConvention.Cdecl)]
-		public static extern string vidcap_fourcc_string_get(int fourcc);
+		public static extern System.IntPtr vidcap_fourcc_string_get(int fourcc);
 	}
 }

@@ -25,6 +25,7 @@ namespace SharpVision.Capture
         private ImageBuffer m_ipBuffer;
         private AutoResetEvent m_event;
         private LibVidCapImports.vidcap_src_capture_callback m_captureCallback;
+        private GCHandle m_selfGCHandle;
         #endregion
         #region Constructors and destructor
         public LibVidCapReader(int iDeviceNum, int iWidth, int iHeight)
@@ -35,7 +36,6 @@ namespace SharpVision.Capture
             m_stride = iWidth * 3;
             m_event = new AutoResetEvent(false);
             //the first step is to initialize libvidcap.dll/libvidcap.so/libvidcap.dylib
-            LibVidCapImports.vidcap_sapi_info sourceInfo = new LibVidCapImports.vidcap_sapi_info(); // Not required, purely a dummy for vidcap_sapi_acquire
             m_vidCap = LibVidCapImports.vidcap_initialize();
             if (m_vidCap == IntPtr.Zero)
             {
@@ -43,7 +43,7 @@ namespace SharpVision.Capture
             }
 
             //the second step is to acquire the driver for the capture system.
-            m_captureDriver = LibVidCapImports.vidcap_sapi_acquire(m_vidCap, sourceInfo);
+            m_captureDriver = LibVidCapImports.vidcap_sapi_acquire(m_vidCap, IntPtr.Zero);
             if (m_captureDriver == IntPtr.Zero)
             {
                 throw new SharpVisionException("Error acquiring default sapi.");
@@ -95,9 +95,9 @@ namespace SharpVision.Capture
                 throw new SharpVisionException("Unsupported capture resolution");
             }
 
-            GCHandle selfGCHandle = GCHandle.Alloc(this, GCHandleType.Normal);
+            m_selfGCHandle = GCHandle.Alloc(this, GCHandleType.Normal);
             m_captureCallback = new LibVidCapImports.vidcap_src_capture_callback(CaptureCallback);
-            LibVidCapImports.vidcap_src_capture_start(m_videoSource, m_captureCallback, GCHandle.ToIntPtr(selfGCHandle));
+            LibVidCapImports.vidcap_src_capture_start(m_videoSource, m_captureCallback, GCHandle.ToIntPtr(m_selfGCHandle));
         }
         #endregion
 
@@ -225,15 +225,21 @@ namespace SharpVision.Capture
         {
             if(image==null)
                 image = new ImageBuffer(m_videoWidth, m_videoHeight, BufferFormat.FormatColor);
-            
+            else if (image.Width != m_videoWidth || image.Height != m_videoHeight || image.Format != BufferFormat.FormatColor)
+                throw new SharpVisionException("Destination ImageBuffer must have the size and format of the video");
             
             lock (m_sync)
             {
                 m_ipBuffer = image;
                 m_wantOne = true;
+                m_event.Reset();
             }
             if (!m_event.WaitOne(1000, false))
+            {
+                lock (m_sync)
+                    m_wantOne = false;
                 throw new SharpVisionException("Timeout waiting to get picture");
+            }
             return image;
         }
 
@@ -261,9 +267,13 @@ namespace SharpVision.Capture
 
         public void Dispose()
         {
-            m_captureCallback = null;
+            if (m_disposed)
+                return;
             if (m_videoSource != IntPtr.Zero)
                 LibVidCapImports.vidcap_src_capture_stop(m_videoSource);
+            m_captureCallback = null;
+            if (m_selfGCHandle.IsAllocated)
+                m_selfGCHandle.Free();
             if (m_videoSource != IntPtr.Zero)
                 LibVidCapImports.vidcap_src_release(m_videoSource);
             if (m_captureDriver != IntPtr.Zero)
@@ -287,16 +297,16 @@ namespace SharpVision.Capture
         
         public static String[] EnumDevices()
         {
-            LibVidCapImports.vidcap_sapi_info sourceInfo = new LibVidCapImports.vidcap_sapi_info(); // Not required, purely a dummy for vidcap_sapi_acquire
             //the second step is to acquire the driver for the capture system.
             IntPtr vidCap = LibVidCapImports.vidcap_initialize();
             if (vidCap == IntPtr.Zero)
             {
                 throw new SharpVisionException("Error when initializing Libvidcap.");
             }
-            IntPtr captureDriver = LibVidCapImports.vidcap_sapi_acquire(vidCap, sourceInfo);
+            IntPtr captureDriver = LibVidCapImports.vidcap_sapi_acquire(vidCap, IntPtr.Zero);
             if (captureDriver == IntPtr.Zero)
             {
+                LibVidCapImports.vidcap_destroy(vidCap);
                 throw new SharpVisionException("Error acquiring default sapi.");
             }
 
@@ -304,6 +314,8 @@ namespace SharpVision.Capture
             LibVidCapImports.vidcap_src_info[] srcList = new LibVidCapImports.vidcap_src_info[srcListLen];
             if (LibVidCapImports.vidcap_src_list_get(captureDriver, srcListLen, srcList) != 0)
             {
+                LibVidCapImports.vidcap_sapi_release(captureDriver);
+                LibVidCapImports.vidcap_destroy(vidCap);
                 throw new SharpVisionException("Error get video sources list");
             }
             String[] names = new String[srcList.Length];
