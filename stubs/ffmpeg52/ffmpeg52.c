@@ -17,6 +17,7 @@
 #define av_read_frame lav_read_frame
 #define avcodec_close lav_avcodec_close
 #define sws_scale lav_sws_scale
+#define sws_freeContext lav_sws_freeContext
 #include <libavformat/avformat.h>
 #include <libavcodec/avcodec.h>
 #include <libavutil/imgutils.h>
@@ -24,6 +25,7 @@
 #undef av_read_frame
 #undef avcodec_close
 #undef sws_scale
+#undef sws_freeContext
 
 #define MAX_STREAMS 20
 
@@ -93,6 +95,7 @@ static __typeof__(lav_read_frame) *real_read_frame;
 static __typeof__(avcodec_find_decoder) *real_find_decoder;
 static __typeof__(sws_getContext) *real_sws_getContext;
 static __typeof__(lav_sws_scale) *real_sws_scale;
+static __typeof__(lav_sws_freeContext) *real_sws_freeContext;
 
 __attribute__((constructor)) static void find_real_functions(void)
 {
@@ -100,6 +103,7 @@ __attribute__((constructor)) static void find_real_functions(void)
 	real_find_decoder = dlsym(RTLD_NEXT, "avcodec_find_decoder");
 	real_sws_getContext = dlsym(RTLD_NEXT, "sws_getContext");
 	real_sws_scale = dlsym(RTLD_NEXT, "sws_scale");
+	real_sws_freeContext = dlsym(RTLD_NEXT, "sws_freeContext");
 }
 
 /* Gives a Stream52 to each stream found so far and copies its parameters into its codec context */
@@ -297,4 +301,9 @@ int sws_scale(struct SwsContext *c, Frame52 *src, const int srcStride[], int src
 	Frame52 *dst, const int dstStride[])
 {
 	return real_sws_scale(c, (const uint8_t *const *)src->data, srcStride, srcSliceY, srcSliceH, dst->data, dstStride);
+}
+
+void sws_freeContext(struct SwsContext *c)
+{
+	real_sws_freeContext(c);
 }

@@ -1,8 +1,8 @@
 #!/usr/bin/env python3
 """Stand-in for an MJPEG IP camera (HTTP), NOT a real camera: serves the JPEG files of a folder
-(in name order), over and over, as a multipart/x-mixed-replace stream on 127.0.0.1, in the form
-MJPEGStreamReader (SharpVision.Capture) parses: the boundary is the last parameter of the
-Content-Type, and each part's Content-length header is followed by another header line.
+(in name order), over and over, as a multipart/x-mixed-replace stream on 127.0.0.1, for
+MJPEGStreamReader (SharpVision.Capture): the boundary is quoted and followed by another parameter of
+the Content-Type, and each part's Content-Length header is the last one before the blank line.
 
     python3 mjpeg_server.py FOLDER PORT [FRAMES_PER_SECOND]
 """
@@ -30,13 +30,13 @@ def main():
     class Camera(BaseHTTPRequestHandler):
         def do_GET(self):
             self.send_response(200)
-            self.send_header("Content-Type", "multipart/x-mixed-replace; boundary=" + BOUNDARY)
+            self.send_header("Content-Type", "multipart/x-mixed-replace; boundary=\"%s\"; charset=binary" % BOUNDARY)
             self.send_header("Cache-Control", "no-cache")
             self.end_headers()
             try:
                 while True:
                     for jpeg in frames:
-                        head = "--%s\r\nContent-length: %d\r\nContent-Type: image/jpeg\r\n\r\n" % (BOUNDARY, len(jpeg))
+                        head = "--%s\r\nContent-Type: image/jpeg\r\nContent-Length: %d\r\n\r\n" % (BOUNDARY, len(jpeg))
                         self.wfile.write(head.encode("ascii") + jpeg + b"\r\n")
                         self.wfile.flush()
                         time.sleep(period)

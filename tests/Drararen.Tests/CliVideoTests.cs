@@ -1,6 +1,8 @@
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using SharpVision;
+using SharpVision.Capture;
 using Xunit;
 
 namespace Drararen.Tests
@@ -22,6 +24,12 @@ namespace Drararen.Tests
             string dir = TestFiles.NewFolder();
             string video = MakeVideo(Path.Combine(dir, "square.mp4"),
                 "color=c=0x202020:s=80x60:r=10:d=3[bg];color=c=white:s=10x10[sq];[bg][sq]overlay=x=4+20*t:y=24:shortest=1 -c:v libx264 -pix_fmt yuv420p");
+
+            using (FFmpegReader reader = new FFmpegReader(video))
+            {
+                Assert.True(reader.GetImage(null)[8, 28, RGB.G] > 200);
+                Assert.Throws<SharpVisionException>(() => reader.GetImage(new ImageBuffer(40, 30, BufferFormat.FormatColor)));
+            }
 
             TestFiles.Run("Drararen.CLI.exe", video, "-o", dir, "--nbStepsPerFrame=2");
 

@@ -60,6 +60,9 @@ namespace SharpVision.Capture
 		public static extern int sws_scale(IntPtr swsContext, IntPtr srcSlice, IntPtr srcStride,
 			int srcSliceY, int srcSliceH, IntPtr dst, IntPtr dstStride);
 
+		[DllImport("swscale-0.dll", CallingConvention = CallingConvention.Cdecl)]
+		public static extern void sws_freeContext(IntPtr swsContext);
+
 		internal static void av_free_packet(ref Packet packet)
 		{
 			if(packet.destruct_ptr != IntPtr.Zero)

@@ -73,6 +73,10 @@ namespace SharpVision.Capture
 
 		public ImageBuffer GetImage(ImageBuffer image)
 		{
+			if(image == null)
+				image = new ImageBuffer(Width, Height, BufferFormat.FormatColor);
+			else if(image.Width != Width || image.Height != Height || image.Format != BufferFormat.FormatColor)
+				throw new SharpVisionException("Destination ImageBuffer must have the size and format of the video");
 			bool getNewImage = false;
 
 			while(!getNewImage && FFmpegImports.av_read_frame(formatCtx.ptr, ref packet) >= 0)
@@ -142,6 +146,8 @@ namespace SharpVision.Capture
 		{
 			if(buffer != IntPtr.Zero)
 				Marshal.FreeHGlobal(buffer);
+			if(img_convert_ctx != IntPtr.Zero)
+				FFmpegImports.sws_freeContext(img_convert_ctx);
 
 			if(frame.ptr != IntPtr.Zero)
 				FFmpegImports.av_free(frame.ptr);

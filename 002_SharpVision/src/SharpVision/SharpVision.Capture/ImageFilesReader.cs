@@ -17,7 +17,9 @@ namespace SharpVision.Capture
             m_files = new List<string>();
             foreach(String fileType in fileTypes)
             {
-                m_files.AddRange(Directory.GetFiles(path, fileType));
+                foreach (String file in Directory.GetFiles(path, fileType))
+                    if (!m_files.Contains(file)) // on Windows "*.tif" also gives the .tiff files
+                        m_files.Add(file);
             }
             m_files.Sort();
             if (m_files.Count == 0)

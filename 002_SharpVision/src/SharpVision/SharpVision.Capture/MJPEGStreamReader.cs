@@ -45,7 +45,7 @@ namespace SharpVision.Capture
                 m_request.Headers["Authorization"] = "Basic " + Convert.ToBase64String(encoded);
             }
             m_response = m_request.GetResponse();
-            Regex regex = new Regex(@".*boundary\s*=\s*(?<boundarySeparator>.*)\s*(;.*$|$)");
+            Regex regex = new Regex(@".*boundary\s*=\s*(""(?<boundarySeparator>[^""]*)""|(?<boundarySeparator>[^;\s]*))\s*(;.*$|$)", RegexOptions.IgnoreCase);
             Match match = regex.Match(m_response.ContentType);
 
             if (match.Success)
@@ -171,7 +171,10 @@ namespace SharpVision.Capture
             p = 0; // check for separator
             do
             {
-                m_buffer[p++] = (byte)m_responseStream.ReadByte();
+                int b = m_responseStream.ReadByte();
+                if (b < 0)
+                    throw new EndOfStreamException();
+                m_buffer[p++] = (byte)b;
                 if (p >= m_boundary.Length)
                 {
                     sepFound = true;
@@ -199,7 +202,10 @@ namespace SharpVision.Capture
             p = 0; // check for \r\n\r\n
             do
             {
-                m_buffer[p++] = (byte)m_responseStream.ReadByte();
+                int b = m_responseStream.ReadByte();
+                if (b < 0)
+                    throw new EndOfStreamException();
+                m_buffer[p++] = (byte)b;
                 if (p >= 4)
                 {
                     headersFound = true;
@@ -219,7 +225,7 @@ namespace SharpVision.Capture
             string headers = encoding.GetString(m_buffer, 0, p - 4);
             string contentLength;
 
-            Regex regex = new Regex(@".*Content-length\s*:\s*(?<contentLength>.*)\s*(\r\n|\n)");
+            Regex regex = new Regex(@".*Content-length\s*:\s*(?<contentLength>.*)\s*(\r\n|\n|$)", RegexOptions.IgnoreCase);
             Match match = regex.Match(headers);
 
             if (match.Success)
