@@ -43,21 +43,32 @@ namespace Drararen.Tests
             Assert.Equal(128, ycrcb[0, 0, YCrCb.Cr], 9);
             Assert.Equal(0.299 * 255, ColorConvert.RGB2Grayscale(rgb, null, true)[1, 0], 9);
             Assert.Equal(85, ColorConvert.RGB2Grayscale(rgb, null, false)[1, 0], 9);
-            ImageBuffer hues = new ImageBuffer(5, 1, BufferFormat.FormatColor);
+            ImageBuffer hues = new ImageBuffer(7, 1, BufferFormat.FormatColor);
             hues.SetPixel(0, 0, 0, 0, 255);
             hues.SetPixel(1, 0, 0, 255, 0);
             hues.SetPixel(2, 0, 255, 0, 0);
             hues.SetPixel(3, 0, 128, 0, 255);
             hues.SetPixel(4, 0, 50, 200, 100);
+            hues.SetPixel(5, 0, 60, 60, 60);
+            hues.SetPixel(6, 0, 255, 255, 255);
             ImageBuffer hsv = ColorConvert.RGB2HSV(hues, null);
             double[] expected = { 0, 120, 240, 360 - 128 * 60 / 255.0, 100 };
             for (int x = 0; x < 5; x++)
                 Assert.Equal(expected[x], hsv[x, 0, HSV.H], 9);
             Assert.Equal(0.75, hsv[4, 0, HSV.S], 12);
             Assert.Equal(200, hsv[4, 0, HSV.V]);
+            Assert.Equal(new double[] { 0, 0, 60, 0, 0 }, new[] { hsv[5, 0, HSV.H], hsv[5, 0, HSV.S], hsv[5, 0, HSV.V], hsv[6, 0, HSV.H], hsv[6, 0, HSV.S] });
             ImageBuffer hls = ColorConvert.RGB2HLS(hues, null);
             Assert.Equal(new double[] { 0, 127.5, 1, 100, 125, 0.6 },
                 new[] { hls[0, 0, HLS.H], hls[0, 0, HLS.L], hls[0, 0, HLS.S], hls[4, 0, HLS.H], hls[4, 0, HLS.L], hls[4, 0, HLS.S] }, (a, b) => Math.Abs(a - b) < 1e-9);
+            Assert.Equal(new double[] { 0, 60, 0, 0, 255, 0 },
+                new[] { hls[5, 0, HLS.H], hls[5, 0, HLS.L], hls[5, 0, HLS.S], hls[6, 0, HLS.H], hls[6, 0, HLS.L], hls[6, 0, HLS.S] });
+            Assert.Equal(-25.5, ColorConvert.RGB2YUV(hues, null)[2, 0, YUV.V], 9);   // blue
+            ImageBuffer unitRed = new ImageBuffer(2, 1, BufferFormat.FormatColor);
+            unitRed.SetPixel(0, 0, 0, 0, 1);   // and a black pixel
+            ImageBuffer luv = ColorConvert.XYZ2Luv(ColorConvert.RGB2XYZ(unitRed, null), null);
+            Assert.Equal(new double[] { 53.238, 175.007, 37.750, 0, 0, 0 },
+                new[] { luv[0, 0, Luv.L], luv[0, 0, Luv.u], luv[0, 0, Luv.v], luv[1, 0, Luv.L], luv[1, 0, Luv.u], luv[1, 0, Luv.v] }, (a, b) => Math.Abs(a - b) < 1e-3);
 
             // the one-argument calls convert in place and agree with the two-argument ones
             ImageBuffer pixel = new ImageBuffer(1, 1, BufferFormat.FormatColor);
@@ -166,6 +177,7 @@ namespace Drararen.Tests
             AssertAll(Normalize.DivideBySum(ramp, ramp.CreateFrom()), (x, y) => (x + 5 * y) / 45.0);
             ImageBuffer oneThree = Gray(2, 1, (x, y) => 1 + 2 * x);
             AssertAll(Normalize.DivideByMaxSum(oneThree, oneThree.CreateFrom()), (x, y) => 0.25 + 0.5 * x);
+            AssertAll(Normalize.MinMax(Gray(3, 2, (x, y) => 4), null, -1, 1), (x, y) => -1);
             ImageBuffer centred = ramp.CreateFrom();
             Normalize.MeanStdDev(ramp, centred, 10, 2);
             Assert.Equal(10, SharpVision.Computation.Statistics.Mean(centred), 9);
@@ -182,6 +194,8 @@ namespace Drararen.Tests
                 colour.Fill(1, 2, 3);
                 ImageBuffer byMaxSum = Normalize.DivideByMaxSum(colour, colour.CreateFrom());
                 Assert.Equal(new double[] { 1 / (3 * n), 1 / n }, new[] { byMaxSum[0, 0, Channel.C0], byMaxSum[2, 1, Channel.C2] }, (a, b) => Math.Abs(a - b) < 1e-12);
+                colour.Fill(-1, -4, 2);   // the most negative channel sum wins
+                Assert.Equal(-1 / n, Normalize.DivideByMaxSum(colour, colour.CreateFrom())[1, 1, Channel.C1], 12);
             }
         }
 
@@ -196,7 +210,9 @@ namespace Drararen.Tests
             ImageBuffer twice = new ImageBuffer(16, 12, BufferFormat.FormatGrayScale);
             AssertAll(Scale.Resize(blocks, twice, DownsamplingMethod.Box, UpsamplingMethod.NearestNeighbor), (x, y) => x / 2 + 10 * (y / 2));
             AssertAll(Scale.Resize(blocks, twice, DownsamplingMethod.Box, UpsamplingMethod.Bilinear), (x, y) => x / 2.0 + 5 * y, 1);
-            Assert.Throws<SharpVisionException>(() => Scale.Down2x(blocks, new ImageBuffer(6, 3, BufferFormat.FormatGrayScale), DownsamplingMethod.Box));
+            foreach (var (width, height) in new[] { (6, 3), (5, 3), (4, 4), (2, 3) })
+                Assert.Throws<SharpVisionException>(() => Scale.Down2x(blocks, new ImageBuffer(width, height, BufferFormat.FormatGrayScale), DownsamplingMethod.Box));
+            Assert.Throws<SharpVisionException>(() => Scale.Down2x(Gray(5, 3, (x, y) => 1), new ImageBuffer(3, 1, BufferFormat.FormatGrayScale), DownsamplingMethod.Box));
         }
 
         [Fact]
@@ -217,6 +233,17 @@ namespace Drararen.Tests
             ImageBuffer gray = Gray(3, 3, (x, y) => x + 3 * y);
             AssertAll(Flip.YAxis(gray, null), (x, y) => x + 3 * (2 - y));
             AssertAll(Flip.XAxis(gray, null), (x, y) => 2 - x + 3 * y);
+
+            // quadrants of an odd size: the last column and row stay in place
+            Func<int, int, double> swapped = (x, y) => x < 4 && y < 2 ? 1 + (x + 2) % 4 + 5 * ((y + 1) % 2) : 1 + x + 5 * y;
+            AssertAll(Flip.SwapQuadrants(Gray(5, 3, (x, y) => 1 + x + 5 * y), null), swapped);
+            ImageBuffer odd = new ImageBuffer(5, 3, BufferFormat.FormatColor);
+            odd.ForEachPixel(i => { odd[i, Channel.C0] = 1 + i; odd[i, Channel.C2] = -1 - i; });
+            foreach (ImageBuffer quadrants in new[] { Flip.SwapQuadrants(odd, null), Flip.SwapQuadrants(odd) })
+                for (int y = 0; y < 3; y++)
+                    for (int x = 0; x < 5; x++)
+                        Assert.Equal(new[] { swapped(x, y), 0, -swapped(x, y) },
+                            new[] { quadrants[x, y, Channel.C0], quadrants[x, y, Channel.C1], quadrants[x, y, Channel.C2] });
         }
 
         [Fact]
@@ -226,6 +253,9 @@ namespace Drararen.Tests
             AssertAll(GeometricTransform.Translate(image, null, 2, -1, BorderMode.Fill), (x, y) => x >= 2 && y < 4 ? 1 + (x - 2) + 5 * (y + 1) : 0);
             AssertAll(GeometricTransform.Rotate(image, null, 180, new Point(2, 2), BorderMode.Replicate, UpsamplingMethod.Bilinear),
                 (x, y) => 1 + (4 - x) + 5 * (4 - y), 0, 5);
+            double c = Math.Cos(-Math.PI / 6), s = Math.Sin(-Math.PI / 6);
+            AssertAll(GeometricTransform.Rotate(Gray(9, 9, (x, y) => x + 10 * y), null, 30, new Point(4, 4), BorderMode.Replicate, UpsamplingMethod.Bilinear),
+                (x, y) => 4 + (x - 4) * c - (y - 4) * s + 10 * (4 + (y - 4) * c + (x - 4) * s), 2);
             ImageBuffer colour = new ImageBuffer(8, 8, BufferFormat.FormatColor);
             colour.Fill(3, 4, 5);
             ImageBuffer small = GeometricTransform.Scale(colour, null, 0.5, 0.5, BorderMode.Fill, UpsamplingMethod.Bilinear, DownsamplingMethod.Box);
@@ -253,6 +283,15 @@ namespace Drararen.Tests
             ImageBuffer sum = new ImageBuffer(16, 16, BufferFormat.FormatGrayScale);
             fromIntegral.SumAllScales(sum, UpsamplingMethod.Bilinear, DownsamplingMethod.Box);
             AssertAll(sum, (x, y) => 18);
+
+            // an odd height: the last row has no row below it in the next level
+            Pyramid odd = Pyramid.BuildNN(Gray(4, 5, (x, y) => x + 4 * y), 2);
+            Pyramid across = new Pyramid(4, 5, BufferFormat.FormatGrayScale, 1);
+            foreach (UpsamplingMethod method in new[] { UpsamplingMethod.Bilinear, UpsamplingMethod.Bicubic, UpsamplingMethod.NearestNeighbor })
+                odd.AcrossScaleDiff(across, method);
+            for (int y = 0; y < 4; y++)
+                for (int x = 0; x < 4; x++)
+                    Assert.Equal(x % 2 + 4 * (y % 2), across[0][x, y], 9);
         }
 
         [Fact]
@@ -263,6 +302,7 @@ namespace Drararen.Tests
             Blur.FastBox(new IntegralImage(image, 2, BorderMode.Replicate), viaIntegral, 3, 3);
             ImageBuffer direct = Blur.FastBox(image, null, 3, 3, BorderMode.Replicate);
             AssertAll(viaIntegral, (x, y) => direct[x, y]);
+            Assert.Equal(9 * direct[4, 3], new IntegralImage(image, 2).GetRectSum(4, 3, 3, 3, Channel.C0), 9);
 
             ImageBuffer colour = new ImageBuffer(9, 7, BufferFormat.FormatColor);
             colour.Fill(1, 2, 3);

@@ -866,18 +866,18 @@ namespace SharpVision {
 			// Compute operator for each level of the source pyramid
 			for(int i = 0; i < this.m_nbLevels - 1; i++) {
 				int outWidth = 2 * this.m_levels[i + 1].Width;
-				int outHeight = this.m_levels[i + 1].Height;
+				int outHeight = 2 * this.m_levels[i + 1].Height;
 
 				switch(this.m_levels[i].Format) {
 					case BufferFormat.FormatGrayScale:
-						dest[i].ForEachLine((y) => {
+						dest[i].ParallelFor(0, outHeight, (y) => {
 							for(int x = 0; x < outWidth; x++) {
 								dest[i][x, y] = this[i][x, y] - this[i + 1][x / 2, y / 2];
 							}
 						});
 						break;
 					case BufferFormat.FormatColor:
-						dest[i].ForEachLine((y) => {
+						dest[i].ParallelFor(0, outHeight, (y) => {
 							for(int x = 0; x < outWidth; x++) {
 								dest[i][x, y, Channel.C0] = this[i][x, y, Channel.C0] - this[i + 1][x / 2, y / 2, Channel.C0];
 								dest[i][x, y, Channel.C1] = this[i][x, y, Channel.C1] - this[i + 1][x / 2, y / 2, Channel.C1];
@@ -908,18 +908,18 @@ namespace SharpVision {
 			// Compute operator for each level of the source pyramid
 			for(int i = 0; i < this.m_nbLevels - 1; i++) {
 				int outWidth = 2 * this.m_levels[i + 1].Width;
-				int outHeight = this.m_levels[i + 1].Height;
+				int outHeight = 2 * this.m_levels[i + 1].Height;
 
 				switch(this.m_levels[i].Format) {
 					case BufferFormat.FormatGrayScale:
-						dest[i].ForEachLine((y) => {
+						dest[i].ParallelFor(0, outHeight, (y) => {
 							for(int x = 0; x < outWidth; x++) {
 								dest[i][x, y] = this[i][x, y] - this[i + 1].GetPixelBilinear(0.5 * x, 0.5 * y);
 							}
 						});
 						break;
 					case BufferFormat.FormatColor:
-						dest[i].ForEachLine((y) => {
+						dest[i].ParallelFor(0, outHeight, (y) => {
 							for(int x = 0; x < outWidth; x++) {
 								dest[i][x, y, Channel.C0] = this[i][x, y, Channel.C0] - this[i + 1].GetPixelBilinear(0.5 * x, 0.5 * y, Channel.C0);
 								dest[i][x, y, Channel.C1] = this[i][x, y, Channel.C1] - this[i + 1].GetPixelBilinear(0.5 * x, 0.5 * y, Channel.C1);
@@ -950,18 +950,18 @@ namespace SharpVision {
 			// Compute operator for each level of the source pyramid
 			for(int i = 0; i < this.m_nbLevels - 1; i++) {
 				int outWidth = 2 * this.m_levels[i + 1].Width;
-				int outHeight = this.m_levels[i + 1].Height;
+				int outHeight = 2 * this.m_levels[i + 1].Height;
 
 				switch(this.m_levels[i].Format) {
 					case BufferFormat.FormatGrayScale:
-						dest[i].ForEachLine((y) => {
+						dest[i].ParallelFor(0, outHeight, (y) => {
 							for(int x = 0; x < outWidth; x++) {
 								dest[i][x, y] = this[i][x, y] - this[i + 1].GetPixelBicubic(0.5 * x, 0.5 * y);
 							}
 						});
 						break;
 					case BufferFormat.FormatColor:
-						dest[i].ForEachLine((y) => {
+						dest[i].ParallelFor(0, outHeight, (y) => {
 							for(int x = 0; x < outWidth; x++) {
 								dest[i][x, y, Channel.C0] = this[i][x, y, Channel.C0] - this[i + 1].GetPixelBicubic(0.5 * x, 0.5 * y, Channel.C0);
 								dest[i][x, y, Channel.C1] = this[i][x, y, Channel.C1] - this[i + 1].GetPixelBicubic(0.5 * x, 0.5 * y, Channel.C1);

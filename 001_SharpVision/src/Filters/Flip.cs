@@ -104,7 +104,7 @@ namespace SharpVision.Filters
         /// <returns>Returns image content with swapped buffer quadrants.</returns>
         public static ImageBuffer SwapQuadrants(ImageBuffer image)
         {
-            int w2 = image.Width / 2;
+            int w2 = image.Width / 2 * (image.Stride / image.Width);
             int h2 = image.Height / 2;
 
             image.ParallelFor(0, h2, (y) =>
@@ -247,7 +247,7 @@ namespace SharpVision.Filters
         /// <returns>Image content with swapped quadrants.</returns>
         public static ImageBuffer SwapQuadrants(ImageBuffer src, ImageBuffer dst)
         {
-            int w2 = src.Width / 2;
+            int w2 = src.Width / 2 * (src.Stride / src.Width);
             int h2 = src.Height / 2;
 
             if (src != dst)
@@ -264,7 +264,20 @@ namespace SharpVision.Filters
                     dst[x, y + h2] = src[x + w2, y];
                     dst[x + w2, y] = src[x, y + h2];
                 }
+
+                // an odd last column stays in place
+                for (int x = 2 * w2; x < src.Stride; x++)
+                {
+                    dst[x, y] = src[x, y];
+                    dst[x, y + h2] = src[x, y + h2];
+                }
             });
+
+            // so does an odd last row
+            for (int x = 0; x < src.Stride * (src.Height % 2); x++)
+            {
+                dst[x, src.Height - 1] = src[x, src.Height - 1];
+            }
 
             return dst;
         }

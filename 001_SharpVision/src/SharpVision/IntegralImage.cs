@@ -148,7 +148,7 @@ namespace SharpVision
         {
             get
             {
-                return m_buffer[(y + 1) * m_stride + 3 * (x + 1) + (int)channel];
+                return m_buffer[(y + 1) * m_stride + m_nbChannels * (x + 1) + (int)channel];
             }
         }
 

@@ -139,7 +139,7 @@ namespace SharpVision.Filters
         public static ImageBuffer Down2x(ImageBuffer src, ImageBuffer dst, DownsamplingMethod method)
         {
             Helper.CheckFormat(src, dst);
-            if (dst.Width - src.Width / 2 > 1 || dst.Height - src.Height / 2 > 1)
+            if (dst.Width != src.Width / 2 || dst.Height != src.Height / 2)
                 throw new SharpVisionException("Destination ImageBuffer must have half the size of source Image Buffer");
 
             switch (method)

@@ -286,7 +286,7 @@ namespace SharpVision.Filters {
                 var b = src[i, Channel.C0];
                 dst[i, Channel.C0] = 0.299 * r + 0.587 * g + 0.114 * b;
                 dst[i, Channel.C1] = -0.147 * r - 0.289 * g + 0.437 * b;
-                dst[i, Channel.C2] = 0.615 * r - 0.514 * g + 0.312 * b;
+                dst[i, Channel.C2] = 0.615 * r - 0.514 * g - 0.100 * b;
             }, true);
 
             dst.m_colorSpace = BufferColorSpace.YUV;
@@ -364,8 +364,8 @@ namespace SharpVision.Filters {
                 var y = src[i, Channel.C1];
                 var z = src[i, Channel.C2];
                 dst[i, Channel.C0] = L_F(y);
-                dst[i, Channel.C1] = 13.0 * (LUv_F(x, y, z) - Un);
-                dst[i, Channel.C2] = 13.0 * (LuV_F(x, y, z) - Vn);
+                dst[i, Channel.C1] = 13.0 * dst[i, Channel.C0] * (LUv_F(x, y, z) - Un);
+                dst[i, Channel.C2] = 13.0 * dst[i, Channel.C0] * (LuV_F(x, y, z) - Vn);
             }, true);
 
             dst.m_colorSpace = BufferColorSpace.Luv;
@@ -374,10 +374,10 @@ namespace SharpVision.Filters {
         }
 
         private static double LUv_F(double x, double y, double z) {
-            return 4.0 * x / (x + 15.0 * y - 3.0 * z);
+            return x == 0.0 ? 0.0 : 4.0 * x / (x + 15.0 * y + 3.0 * z);
         }
         private static double LuV_F(double x, double y, double z) {
-            return 9.0 * x / (x + 15.0 * y - 3.0 * z);
+            return y == 0.0 ? 0.0 : 9.0 * y / (x + 15.0 * y + 3.0 * z);
         }
 
         /// <summary>
@@ -500,7 +500,7 @@ namespace SharpVision.Filters {
 
                 dst[i, Channel.C2] = src[i, maxChannel];
 
-                if (dst[i, Channel.C2] != 0) {
+                if (dst[i, Channel.C2] != 0 && dst[i, Channel.C2] != min) {
                     dst[i, Channel.C1] = (dst[i, Channel.C2] - min) / dst[i, Channel.C2];
 
                     switch (maxChannel) {
@@ -559,7 +559,7 @@ namespace SharpVision.Filters {
 
                 dst[i, Channel.C1] = (max + min) / 2.0;
 
-                if (dst[i, Channel.C1] != 0) {
+                if (dst[i, Channel.C1] != 0 && max != min) {
                     if (dst[i, Channel.C1] <= 127.5) {
                         dst[i, Channel.C2] = (max - min) / (max + min);
                     }

@@ -38,7 +38,7 @@ namespace SharpVision.Filters
 
             src.ForEachValue((i) =>
             {
-                double f = (src[i] - curMin) / (curMax - curMin);
+                double f = curMax > curMin ? (src[i] - curMin) / (curMax - curMin) : 0.0;
                 dst[i] = min + f * (max - min);
             }
             );
@@ -399,7 +399,7 @@ namespace SharpVision.Filters
                         }
                     }
                     sumPos = pos.Max();
-                    sumNeg = neg.Max();
+                    sumNeg = neg.Min();
                     break;
             }
 
@@ -588,7 +588,7 @@ namespace SharpVision.Filters
                     }
 
                     sumPos = pos.Max();
-                    sumNeg = neg.Max();
+                    sumNeg = neg.Min();
                     break;
             }
 

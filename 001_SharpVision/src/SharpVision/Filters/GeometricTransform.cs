@@ -67,6 +67,9 @@ namespace SharpVision.Filters
                 if (points[i].Y > yMax) { yMax = points[i].Y; }
             }
 
+            // whole pixels of border, and the sampling shifted by the same
+            xMin = Math.Floor(xMin);
+            yMin = Math.Floor(yMin);
             ImageBuffer temp = src.CreateCopyWithBorder((int)-Math.Ceiling(xMin), (int)Math.Ceiling(xMax), 
                 (int)-Math.Ceiling(yMin), (int)Math.Ceiling(yMax), borderMode);
 
