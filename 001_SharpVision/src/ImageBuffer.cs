@@ -1734,7 +1734,8 @@ namespace SharpVision
         public ImageBuffer CreateCopyWithBorder(int xBorderWidth, int yBorderHeight, 
             double channel1Fill, double channel2Fill, double channel3Fill)
         {
-            return CreateCopyWithBorder(xBorderWidth, xBorderWidth, yBorderHeight, yBorderHeight);
+            return CreateCopyWithBorder(xBorderWidth, xBorderWidth, yBorderHeight, yBorderHeight,
+                channel1Fill, channel2Fill, channel3Fill);
         }
 
         /// <summary>
@@ -1837,7 +1838,7 @@ namespace SharpVision
 
             ForEachPixel(delegate(int i)
             {
-                this[3 * i + index] = source[i];
+                this[m_nbChannels * i + index] = source[i];
             });
        }
         #endregion

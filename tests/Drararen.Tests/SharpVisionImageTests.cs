@@ -134,6 +134,8 @@ namespace Drararen.Tests
             ImageBuffer tile = image.CreateCopyWithBorder(0, 2, BorderMode.Tile);
             Assert.Equal(new double[] { 5, 2, 1, 1, 5, 6 },
                 new[] { mirror[1, 0], mirror[1, 1], mirror[0, 5], tile[0, 0], tile[1, 1], tile[2, 5] });
+            ImageBuffer coloured = new ImageBuffer(2, 2, BufferFormat.FormatColor).CreateCopyWithBorder(1, 7.0, 8.0, 9.0);
+            Assert.Equal(new double[] { 7, 8, 9 }, new[] { coloured[0, 0, Channel.C0], coloured[3, 0, Channel.C1], coloured[3, 3, Channel.C2] });
             Assert.Throws<SharpVisionException>(() => image.CreateCopyWithBorder(1, (BorderMode)7));
         }
 
@@ -158,6 +160,7 @@ namespace Drararen.Tests
             Assert.Equal(-a[5], (-a)[5]);
             Assert.Equal(10 - a[5], (10 - a)[5]);
             Assert.Equal(Math.PI / 4, Maths.Atan2(b, b)[0], 12);
+            Assert.Equal(Math.PI / 2, Maths.Atan2(b - b, b)[0], 12);   // x = 0, y = 2
             Assert.Throws<SharpVisionException>(() => a + new ImageBuffer(3, 3, BufferFormat.FormatColor));
             Assert.Throws<SharpVisionException>(() => a * new ImageBuffer(4, 3, BufferFormat.FormatGrayScale));
         }
@@ -234,6 +237,10 @@ namespace Drararen.Tests
             ImageBuffer halves = new ImageBuffer(8, 8, BufferFormat.FormatGrayScale);
             halves.ForEachPixel(i => halves[i] = i < 32 ? 0 : 200);
             Assert.Equal(1.0, Statistics.Entropy(halves), 12);
+
+            ImageBuffer masses = new ImageBuffer(4, 1, BufferFormat.FormatGrayScale);
+            masses[0] = 1; masses[1] = 1; masses[3] = 2;   // mass 4 centred at 7/4: mu30 = -1.875, over 4 ^ (1 + 3 / 2)
+            Assert.Equal(-1.875 / 32, Statistics.NormalizeCentralGeometricMoments(masses, 3, 0), 12);
         }
     }
 }

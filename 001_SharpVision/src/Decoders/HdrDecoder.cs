@@ -214,13 +214,15 @@ namespace SharpVision.Codecs.Decoders
 
         private void WriteScanline(RGBE[] scanline, ImageBuffer image, int y)
         {
+            int row = flipY ? image.Height - 1 - y : y;
             for (int x = 0; x < image.Width; x++)
             {
-                image[x, y, Channel.C2] = scanline[x].R / 256.0 *
+                int column = flipX ? image.Width - 1 - x : x;
+                image[column, row, Channel.C2] = scanline[x].R / 256.0 *
                     Math.Pow(2, scanline[x].E - 128) / exposure;
-                image[x, y, Channel.C1] = scanline[x].G / 256.0 *
+                image[column, row, Channel.C1] = scanline[x].G / 256.0 *
                     Math.Pow(2, scanline[x].E - 128) / exposure;
-                image[x, y, Channel.C0] = scanline[x].B / 256.0 *
+                image[column, row, Channel.C0] = scanline[x].B / 256.0 *
                     Math.Pow(2, scanline[x].E - 128) / exposure;
             }
         }

@@ -41,7 +41,7 @@ namespace SharpVision.Filters{
             }
 
             dst.ForEachPixel(delegate(int index){
-                                double on = (orientation[index] < K) ? orientation[index]: K;
+                                double on = Math.Max(-K, Math.Min(orientation[index], K));
                                 dst[index] = divK * magnitude[index] * on * on; 
                              }); 
 
@@ -127,7 +127,7 @@ namespace SharpVision.Filters{
             }
 
             dst.ForEachPixel(delegate(int index){
-                                double on = (orientation[index] < K) ? orientation[index]: K;
+                                double on = Math.Max(-K, Math.Min(orientation[index], K));
                                 dst[index] = divK * magnitude[index] * on * on; 
                              }); 
 

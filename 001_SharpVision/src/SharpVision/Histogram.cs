@@ -202,15 +202,19 @@ namespace SharpVision
                 case BufferFormat.FormatGrayScale:
                     src.ForEachPixel((i) =>
                     {
-                        this[(int)((src[i] - m_minRange) * div)]++;
+                        if (src[i] >= m_minRange && src[i] <= m_maxRange)
+                            this[(int)((src[i] - m_minRange) * div)]++;
                     }, false);
                     return;
                 case BufferFormat.FormatColor:
                     src.ForEachPixel((i) =>
                     {
-                        this[(int)((src[i, Channel.C0] - m_minRange) * div), Channel.C0]++;
-                        this[(int)((src[i, Channel.C1] - m_minRange) * div), Channel.C1]++;
-                        this[(int)((src[i, Channel.C2] - m_minRange) * div), Channel.C2]++;
+                        if (src[i, Channel.C0] >= m_minRange && src[i, Channel.C0] <= m_maxRange)
+                            this[(int)((src[i, Channel.C0] - m_minRange) * div), Channel.C0]++;
+                        if (src[i, Channel.C1] >= m_minRange && src[i, Channel.C1] <= m_maxRange)
+                            this[(int)((src[i, Channel.C1] - m_minRange) * div), Channel.C1]++;
+                        if (src[i, Channel.C2] >= m_minRange && src[i, Channel.C2] <= m_maxRange)
+                            this[(int)((src[i, Channel.C2] - m_minRange) * div), Channel.C2]++;
                     }, false);
                     return;
                 default:

@@ -64,8 +64,11 @@ namespace SharpVision{
                             ? m_nbBins / ((m_maxRange-m_minRange) * 1.001) //CAREFUL DIVISION FATAL PEDANTS
                             : m_nbBins;
 
-                src.ForEachPixel(i => { this[(int)((src[i, m_channel1]-m_minRange)*div),
-                                             (int)((src[i, m_channel2]-m_minRange)*div)]++; }, false);
+                src.ForEachPixel(i => {
+                    if(src[i, m_channel1] >= m_minRange && src[i, m_channel1] <= m_maxRange &&
+                       src[i, m_channel2] >= m_minRange && src[i, m_channel2] <= m_maxRange)
+                        this[(int)((src[i, m_channel1]-m_minRange)*div),
+                             (int)((src[i, m_channel2]-m_minRange)*div)]++; }, false);
 
             }
         }

@@ -54,9 +54,13 @@ namespace SharpVision{
                             ? m_nbBins / ((m_maxRange-m_minRange) * 1.001) //CAREFUL DIVISION FATAL PEDANTS
                             : m_nbBins;
 
-                src.ForEachPixel(i => { this[(int)((src[i, Channel.C0]-m_minRange)*div),
-                                             (int)((src[i, Channel.C1]-m_minRange)*div),
-                                             (int)((src[i, Channel.C2]-m_minRange)*div)]++; }, false);
+                src.ForEachPixel(i => {
+                    if(src[i, Channel.C0] >= m_minRange && src[i, Channel.C0] <= m_maxRange &&
+                       src[i, Channel.C1] >= m_minRange && src[i, Channel.C1] <= m_maxRange &&
+                       src[i, Channel.C2] >= m_minRange && src[i, Channel.C2] <= m_maxRange)
+                        this[(int)((src[i, Channel.C0]-m_minRange)*div),
+                             (int)((src[i, Channel.C1]-m_minRange)*div),
+                             (int)((src[i, Channel.C2]-m_minRange)*div)]++; }, false);
             }
         }
     

@@ -43,7 +43,7 @@ namespace SharpVision.Decompositions.LiftingWavelets
                         for (int x = step/2; x < end; x += step)
                             source[x, y] = source[x, y] + coef * (source[x-step/2, y] + source[x+step/2, y]);
 
-                        source[end + step/2, y] = source[end + step/2, y] + coef * 2 * source[end - step, y];
+                        source[end + step/2, y] = source[end + step/2, y] + coef * 2 * source[end, y];
                     });
                     break;
                 case BufferFormat.FormatColor:
@@ -56,9 +56,9 @@ namespace SharpVision.Decompositions.LiftingWavelets
                             source[x, y, Channel.C2] = source[x, y, Channel.C2] + coef * (source[x-step/2, y, Channel.C2] + source[x+step/2, y, Channel.C2]);
                         }
 
-                        source[end + step/2, y, Channel.C0] = source[end + step/2, y, Channel.C0] + coef * 2 * source[end - step, y, Channel.C0];
-                        source[end + step/2, y, Channel.C1] = source[end + step/2, y, Channel.C1] + coef * 2 * source[end - step, y, Channel.C1];
-                        source[end + step/2, y, Channel.C2] = source[end + step/2, y, Channel.C2] + coef * 2 * source[end - step, y, Channel.C2];
+                        source[end + step/2, y, Channel.C0] = source[end + step/2, y, Channel.C0] + coef * 2 * source[end, y, Channel.C0];
+                        source[end + step/2, y, Channel.C1] = source[end + step/2, y, Channel.C1] + coef * 2 * source[end, y, Channel.C1];
+                        source[end + step/2, y, Channel.C2] = source[end + step/2, y, Channel.C2] + coef * 2 * source[end, y, Channel.C2];
                     });
                     break;
                 default:
@@ -80,7 +80,7 @@ namespace SharpVision.Decompositions.LiftingWavelets
                         for (int y = step / 2; y < end; y += step)
                             source[x, y] = source[x, y] + coef * (source[x, y - step / 2] + source[x, y + step / 2]);
 
-                        source[x, end + step / 2] = source[x, end + step / 2] + coef * 2 * source[x, end - step];
+                        source[x, end + step / 2] = source[x, end + step / 2] + coef * 2 * source[x, end];
                     });
                     break;
                 case BufferFormat.FormatColor:
@@ -93,9 +93,9 @@ namespace SharpVision.Decompositions.LiftingWavelets
                             source[x, y, Channel.C2] = source[x, y, Channel.C2] + coef * (source[x, y - step / 2, Channel.C2] + source[x, y + step / 2, Channel.C2]);
                         }
 
-                        source[x, end + step / 2, Channel.C0] = source[x, end + step / 2, Channel.C0] + coef * 2 * source[x, end - step, Channel.C0];
-                        source[x, end + step / 2, Channel.C1] = source[x, end + step / 2, Channel.C1] + coef * 2 * source[x, end - step, Channel.C1];
-                        source[x, end + step / 2, Channel.C2] = source[x, end + step / 2, Channel.C2] + coef * 2 * source[x, end - step, Channel.C2];
+                        source[x, end + step / 2, Channel.C0] = source[x, end + step / 2, Channel.C0] + coef * 2 * source[x, end, Channel.C0];
+                        source[x, end + step / 2, Channel.C1] = source[x, end + step / 2, Channel.C1] + coef * 2 * source[x, end, Channel.C1];
+                        source[x, end + step / 2, Channel.C2] = source[x, end + step / 2, Channel.C2] + coef * 2 * source[x, end, Channel.C2];
                     });
                     break;
                 default:

@@ -102,7 +102,7 @@ namespace SharpVision.Decompositions.LiftingWavelets
             {
                 int passe = 0;
 
-                for (int step = 2; width > 1; width >>= 1, step *= 2)
+                for (int step = 2; width > 1 || height > 1; width >>= 1, height >>= 1, step *= 2)
                 {
                     if (passe < nbPasseX)
                     {

@@ -266,7 +266,7 @@ namespace SharpVision.Drawing
                         CirclePoints8(dest, xCenter, yCenter, x, y, grayLevel, alpha);
                 } while (x < y);
 
-                if ((x == y) && (radius % 2 == 1))
+                if (x == y)
                     CirclePoints4xy(dest, xCenter, yCenter, x, y, grayLevel, alpha);
             }
         }
@@ -344,7 +344,7 @@ namespace SharpVision.Drawing
                     CirclePoints8(dest, xCenter, yCenter, x, y, channel1, channel2, channel3, alpha);
             } while (x < y);
 
-            if ((x == y) && (radius % 2 == 1))
+            if (x == y)
                 CirclePoints4xy(dest, xCenter, yCenter, x, y, channel1, channel2, channel3, alpha);
         }
 

@@ -86,7 +86,7 @@ namespace SharpVision.Computation
 
             ImageBuffer dest = new ImageBuffer(srcX.Width, srcX.Height, srcX.Format);
 
-            srcX.ForEachValue(i => dest[i] = Math.Atan2(srcX[i], srcY[i]));
+            srcX.ForEachValue(i => dest[i] = Math.Atan2(srcY[i], srcX[i]));
 
             return dest;
         }

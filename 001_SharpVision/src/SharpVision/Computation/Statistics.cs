@@ -386,7 +386,7 @@ namespace SharpVision.Computation
         /// </summary>
         public static double NormalizeCentralGeometricMoments(ImageBuffer im, int p, int q)
         {
-            int pq = (int)((p + q) / 2 + 1);
+            double pq = (p + q) / 2.0 + 1;
             double mu00 = Math.Pow(CentralGeometricMoments(im, 0, 0), pq);
             double n = CentralGeometricMoments(im, p, q) / mu00;
             return n;

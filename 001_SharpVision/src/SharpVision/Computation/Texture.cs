@@ -135,8 +135,6 @@ namespace SharpVision.Computation
         public static ImageBuffer DensityComputation(ImageBuffer image, 
             int neighborhoodX, int neighborhoodY, DensityFormat dF, int threshold)
         {
-            ImageBuffer tmpBuffer = image.CreateCopy();
-            
             switch (dF)
             {
                 case DensityFormat.medianDensity:
@@ -149,7 +147,7 @@ namespace SharpVision.Computation
                     return VarationDensityComputation(image, neighborhoodX, neighborhoodY);
 
                 case DensityFormat.Undefined:
-                    return tmpBuffer;
+                    return image.CreateCopy();
 
                 default:
                     throw new SharpVisionException("Unsupported DensityFormat");

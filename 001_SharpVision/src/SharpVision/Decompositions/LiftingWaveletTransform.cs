@@ -59,7 +59,7 @@ namespace SharpVision.Decompositions
             WaveletDecompositionType decompositionType,
             int nbLevels )
         {
-            int maxLevels = Math.Max( (int) Math.Log( source.Width, 2 ) - 1, (int) Math.Log( source.Height, 2 ) - 1 );
+            int maxLevels = Math.Min( (int) Math.Log( source.Width, 2 ) - 1, (int) Math.Log( source.Height, 2 ) - 1 );
 
             m_buffer = source.CreateCopy( );
             m_waveletType = type;
@@ -70,13 +70,13 @@ namespace SharpVision.Decompositions
             switch ( type )
             {
                 case WaveletType.Haar:
-                    Haar.Instance.ForwardTrans( m_buffer, decompositionType, nbLevels );
+                    Haar.Instance.ForwardTrans( m_buffer, decompositionType, m_nbLevels );
                     break;
                 case WaveletType.Daubechies4:
-                    Daubechies4.Instance.ForwardTrans( m_buffer, decompositionType, nbLevels );
+                    Daubechies4.Instance.ForwardTrans( m_buffer, decompositionType, m_nbLevels );
                     break;
                 case WaveletType.CDF9_7:
-                    CDF9_7.Instance.ForwardTrans( m_buffer, decompositionType, nbLevels );
+                    CDF9_7.Instance.ForwardTrans( m_buffer, decompositionType, m_nbLevels );
                     break;
                 default:
                     break;

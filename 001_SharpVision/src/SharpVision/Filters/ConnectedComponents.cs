@@ -84,20 +84,19 @@ namespace SharpVision.Filters
             new_label.Add( 0 ); // background
             for ( int i = 1; i < equiv.Count; ++i )
             {
-                int tmp = i;
-                int m = int.MaxValue;
+                new_label.Add( i );
                 foreach ( int e in equiv[i] )
                 {
-                    if ( e < i && new_label[e] < m )
-                    {
-                        m = new_label[e];
-                    }
+                    // joins the trees of i and e under the lower of their roots
+                    int a = i, b = e;
+                    while ( new_label[a] != a ) a = new_label[a];
+                    while ( new_label[b] != b ) b = new_label[b];
+                    new_label[Math.Max( a, b )] = Math.Min( a, b );
                 }
-                if ( m != int.MaxValue )
-                {
-                    tmp = m;
-                }
-                new_label.Add( tmp );
+            }
+            for ( int i = 1; i < equiv.Count; ++i )
+            {
+                new_label[i] = new_label[new_label[i]];
             }
             Dictionary<int, int> eqTable = new Dictionary<int, int>();
             for ( int i = 1; i < equiv.Count; ++i )
@@ -215,7 +214,7 @@ namespace SharpVision.Filters
                     components.Add(
                         new ComponentInfo(
                             new Point( componentsPos[i].X / componentsSize[i], componentsPos[i].Y / componentsSize[i] ),
-                            new Rectangle( componentsBoxMin[i], new Size( componentsBoxMax[i].X - componentsBoxMin[i].X, componentsBoxMax[i].Y - componentsBoxMin[i].Y ) ),
+                            new Rectangle( componentsBoxMin[i], new Size( componentsBoxMax[i].X - componentsBoxMin[i].X + 1, componentsBoxMax[i].Y - componentsBoxMin[i].Y + 1 ) ),
                             componentsSize[i] ) );
                 }
             }
