@@ -13,6 +13,9 @@ using Xunit;
 namespace Drararen.Tests
 {
     /// <summary>SharpVision.Capture's readers: a folder through the example, the cameras through the stand-ins of stubs/.</summary>
+    // ExecuteAssembly makes the capture example the entry assembly, which names Application.UserAppDataPath:
+    // not while TestAppTests saves and reads its options there
+    [Collection("Entry assembly")]
     public class CaptureTests
     {
         static void DrawGray(string fileName, double level, ImageFormat format)

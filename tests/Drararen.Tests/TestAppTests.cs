@@ -14,6 +14,7 @@ using ZedGraph;
 
 namespace Drararen.Tests
 {
+    [Collection("Entry assembly")]
     public class TestAppTests
     {
         [Fact]
