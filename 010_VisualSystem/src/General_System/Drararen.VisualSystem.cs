@@ -134,7 +134,8 @@ namespace Drararen.Vision
 			}
 
 			m_maps.Update(image, m_fixationPoint);
-			if (m_topDown.FeedbackMap == null || m_topDown.FeedbackMap.Map.Width != m_maps.GetConspicuityMap(ConspicuityTypes.Intensity).Width || m_topDown.FeedbackMap.Map.Height != m_maps.GetConspicuityMap(ConspicuityTypes.Intensity).Height) m_topDown.SetMapsSize(new Size(m_maps.GetConspicuityMap(ConspicuityTypes.Intensity).Width, Maps.GetConspicuityMap(ConspicuityTypes.Intensity).Height));
+			ImageBuffer intensity = m_maps.GetConspicuityMap(ConspicuityTypes.Intensity);
+			if (m_topDown.FeedbackMap == null || m_topDown.FeedbackMap.Map.Width != intensity.Width || m_topDown.FeedbackMap.Map.Height != intensity.Height) m_topDown.SetMapsSize(new Size(intensity.Width, intensity.Height));
 			m_topDown.Update();
 
 			Stopwatch elapsed = new Stopwatch(); elapsed.Start();
