@@ -13,10 +13,8 @@ namespace Drararen.Utils
             if (!t1.IsEnum)
                 throw new ArgumentException("Type '" + t1.Name + "' is not an enum");
 
-            int Number = 0;
             FieldInfo[] fields = t1.GetFields(BindingFlags.Static | BindingFlags.Public);
-            Number = fields.Length;
-            return Number;
+            return fields.Length;
         }
     }
 }
