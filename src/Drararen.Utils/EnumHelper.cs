@@ -9,11 +9,11 @@ namespace Drararen.Utils
     {
         public static int GetEnumLength<T>()
         {
-            Type t1 = typeof(T);
-            if (!t1.IsEnum)
-                throw new ArgumentException("Type '" + t1.Name + "' is not an enum");
+            Type type = typeof(T);
+            if (!type.IsEnum)
+                throw new ArgumentException("Type '" + type.Name + "' is not an enum");
 
-            FieldInfo[] fields = t1.GetFields(BindingFlags.Static | BindingFlags.Public);
+            FieldInfo[] fields = type.GetFields(BindingFlags.Static | BindingFlags.Public);
             return fields.Length;
         }
     }
