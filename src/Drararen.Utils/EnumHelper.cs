@@ -9,14 +9,12 @@ namespace Drararen.Utils
     {
         public static int GetEnumLength<T>()
         {
-            Type t1 = typeof(T);
-            if (!t1.IsEnum)
-                throw new ArgumentException("Type '" + t1.Name + "' is not an enum");
+            Type type = typeof(T);
+            if (!type.IsEnum)
+                throw new ArgumentException("Type '" + type.Name + "' is not an enum");
 
-            int Number = 0;
-            FieldInfo[] fields = t1.GetFields(BindingFlags.Static | BindingFlags.Public);
-            Number = fields.Length;
-            return Number;
+            FieldInfo[] fields = type.GetFields(BindingFlags.Static | BindingFlags.Public);
+            return fields.Length;
         }
     }
 }
