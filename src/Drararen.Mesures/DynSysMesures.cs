@@ -17,9 +17,9 @@ namespace Drararen.Mesures
             int indexLastPeak = 0;
             int index = 0;
             double mean = 0.0;
-            double[] entropVal = m_statsSet.GetMeanValues(MapTypes.Interest_Predator);            
+            double[] meanValues = m_statsSet.GetMeanValues(MapTypes.Interest_Predator);            
             
-            if (entropVal.Length == 0)
+            if (meanValues.Length == 0)
                 return 0;
 
             do
@@ -27,27 +27,27 @@ namespace Drararen.Mesures
                 indexLastPeak = index;
 
                 mean = 0;
-                for (int i = indexLastPeak; i < entropVal.Length; i++)
-                    mean += entropVal[i];
-                mean /= (entropVal.Length - indexLastPeak);
+                for (int i = indexLastPeak; i < meanValues.Length; i++)
+                    mean += meanValues[i];
+                mean /= (meanValues.Length - indexLastPeak);
 
                 index = 0;
-                if (entropVal[0] > mean)
+                if (meanValues[0] > mean)
                 {
                     do
                     {
                         ++index;
-                    }while(index < entropVal.Length && entropVal[index] >= mean);
+                    }while(index < meanValues.Length && meanValues[index] >= mean);
 
                 }
 
                 do
                 {
                     ++index;
-                } while (index < entropVal.Length && entropVal[index] <= mean);
+                } while (index < meanValues.Length && meanValues[index] <= mean);
 
                 j++;
-            } while (indexLastPeak != index && index < entropVal.Length && j < 1000);
+            } while (indexLastPeak != index && index < meanValues.Length && j < 1000);
 
             return indexLastPeak;
         }

@@ -146,8 +146,8 @@ namespace Drararen.Mesures
                 transform[i] = saccadesLength[i];
             }
 
-            FourierTransform threadFour = new FourierTransform(transform);
-            ImageBuffer spectralDensity = threadFour.CreateSpectralDensity();
+            FourierTransform fourier = new FourierTransform(transform);
+            ImageBuffer spectralDensity = fourier.CreateSpectralDensity();
             ImageBuffer probaSp = new ImageBuffer(spectralDensity.Width, 1, BufferFormat.FormatGrayScale);
             Normalize.DivideBySum(spectralDensity, probaSp);
 
