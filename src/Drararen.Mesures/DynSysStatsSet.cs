@@ -92,25 +92,25 @@ namespace Drararen.Mesures
 
         public double[] GetMinValues(MapTypes mapType)
         {
-            return (from stat in m_stats.Cast<DynSysStats>()
+            return (from stat in m_stats
                     select stat.GetStats(DynSysStats.StatType.Min)[(int)mapType]).ToArray();            
         }
 
         public double[] GetMaxValues(MapTypes mapType)
         {
-            return (from stat in m_stats.Cast<DynSysStats>()
+            return (from stat in m_stats
                     select stat.GetStats(DynSysStats.StatType.Max)[(int)mapType]).ToArray();
         }
 
         public double[] GetMeanValues(MapTypes mapType)
         {
-            return (from stat in m_stats.Cast<DynSysStats>()
+            return (from stat in m_stats
                     select stat.GetStats(DynSysStats.StatType.Mean)[(int)mapType]).ToArray();
         }
 
         public double[] GetEntropyValues(MapTypes mapType)
         {
-            return (from stat in m_stats.Cast<DynSysStats>()
+            return (from stat in m_stats
                     select stat.GetStats(DynSysStats.StatType.Entropy)[(int)mapType]).ToArray();
         }
     }
