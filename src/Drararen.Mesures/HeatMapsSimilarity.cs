@@ -71,8 +71,7 @@ namespace Drararen.Mesures
             E_carre = E_carre / (double)m_heatMapSet.Count;
 
             // variance = E[X^2] - E[X]^2, clamped at 0 against rounding, then its square root
-            ImageBuffer stdDevHeatMap = Computation.Maths.Pow(Computation.Maths.Max(E_carre - (E * E), 0), 0.5);
-            return stdDevHeatMap;
+            return Computation.Maths.Pow(Computation.Maths.Max(E_carre - (E * E), 0), 0.5);
         }
 
         /// <summary>
