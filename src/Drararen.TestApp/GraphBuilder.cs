@@ -268,8 +268,7 @@ namespace Drararen.TestApp
             int i = 0;
             foreach (double refPoint in yValues)
             {
-                double Y = (double)refPoint;
-                list1.Add(i, Y);
+                list1.Add(i, refPoint);
                 i += xStep;
             }
 
@@ -291,8 +290,7 @@ namespace Drararen.TestApp
             int i = 0;
             foreach (double refPoint in yValues)
             {
-                double Y = (double)refPoint;
-                list1.Add(i, Y);
+                list1.Add(i, refPoint);
                 i += xStep;
             }
 
