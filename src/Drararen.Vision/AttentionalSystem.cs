@@ -368,16 +368,16 @@ namespace Drararen.Vision
       ImageBuffer PredatorAndQuad = datatoSolve.Data.Values.CreateFrom();
       PredatorAndQuad.ForEachPixel(i =>
       {
-        double prey = datatoSolve.Data.Values[i];
-        PredatorAndQuad[i] = prey * preys[i] + m_quadraticTerm * prey * prey;
+        double predator = datatoSolve.Data.Values[i];
+        PredatorAndQuad[i] = predator * preys[i] + m_quadraticTerm * predator * predator;
       });
 
       ImageBuffer laplace = CalcLaplacian(datatoSolve.Data.Values);
 
       datatoSolve.Data.Derivatives.ForEachPixel(i =>
       {
-        double prey = datatoSolve.Data.Values[i];
-        datatoSolve.Data.Derivatives[i] = (1 - prey * invMax) * (m_predation * PredatorAndQuad[i] + m_diffusion * laplace[i]) - m_predatorDeath * prey;
+        double predator = datatoSolve.Data.Values[i];
+        datatoSolve.Data.Derivatives[i] = (1 - predator * invMax) * (m_predation * PredatorAndQuad[i] + m_diffusion * laplace[i]) - m_predatorDeath * predator;
       });
     }
   }
