@@ -8,7 +8,7 @@ namespace Drararen.Vision
 	{
 		public enum StatType {Min, Max, Mean, Entropy}
 
-		public DynSysStats(ImageBuffer[] m_maps)
+		public DynSysStats(ImageBuffer[] maps)
 		{
 			m_mapsMin = new double[EnumHelper.GetEnumLength<MapTypes>()];
 			m_mapsMax = new double[EnumHelper.GetEnumLength<MapTypes>()];
@@ -16,10 +16,10 @@ namespace Drararen.Vision
 			m_mapsEntropy = new double[EnumHelper.GetEnumLength<MapTypes>()];
 
 			for(int i = 0; i < EnumHelper.GetEnumLength<MapTypes>(); i++) {
-				m_mapsMin[i] = Statistics.Min(m_maps[i]);
-				m_mapsMax[i] = Statistics.Max(m_maps[i]);
-				m_mapsMean[i] = Statistics.Mean(m_maps[i]);
-				m_mapsEntropy[i] = Statistics.Entropy(m_maps[i], m_mapsMin[i], m_mapsMax[i]);
+				m_mapsMin[i] = Statistics.Min(maps[i]);
+				m_mapsMax[i] = Statistics.Max(maps[i]);
+				m_mapsMean[i] = Statistics.Mean(maps[i]);
+				m_mapsEntropy[i] = Statistics.Entropy(maps[i], m_mapsMin[i], m_mapsMax[i]);
 			}
 		}
 
