@@ -76,7 +76,7 @@ namespace SharpVision{
         public override void NormalizeAsPdf() {
             if(m_nbValues == 0)
                 return;
-            double invsize = 1.0 / (double)m_nbValues;
+            double invsize = 1.0 / m_nbValues;
             for(int j=0; j<m_nbBins; j++) {
                 for(int i=0; i<m_nbBins; i++) {
                     this[j,i] *= invsize;

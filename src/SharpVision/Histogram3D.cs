@@ -67,7 +67,7 @@ namespace SharpVision{
         public override void NormalizeAsPdf() {
             if(m_nbValues == 0)
                 return;
-            double invsize = 1.0 / (double)m_nbValues;
+            double invsize = 1.0 / m_nbValues;
             for(int i=0; i<m_nbBins; i++) {
                 for(int j=0; j<m_nbBins; j++) {
                     for(int k=0; k<m_nbBins; k++) {
