@@ -2173,9 +2173,7 @@ namespace SharpVision
             double v4 = ax1 * this[xMinus1, yPlus2, channel] + ax2 * this[xBase, yPlus2, channel] +
                 ax3 * this[xPlus1, yPlus2, channel] + ax4 * this[xPlus2, yPlus2, channel];
 
-            double res = ay1 * v1 + ay2 * v2 + ay3 * v3 + ay4 * v4;
-
-            return res;
+            return ay1 * v1 + ay2 * v2 + ay3 * v3 + ay4 * v4;
         }
         #endregion
 
