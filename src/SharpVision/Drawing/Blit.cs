@@ -426,12 +426,12 @@ namespace SharpVision.Drawing {
                     case BufferFormat.FormatColor:
                         src.ParallelFor(0, srcRect.Height, y => {
                             for (int x = 0; x < srcRect.Width; x++) {
-                                int srcCoef = (y + srcRect.Y) * src.Width + (x + srcRect.X);
+                                int coefOff = (y + srcRect.Y) * src.Width + (x + srcRect.X);
                                 int srcOff = (y + srcRect.Y) * src.Stride + 3 * (x + srcRect.X);
                                 int dstOff = (y + dstOffset.Y) * dst.Stride + 3 * (x + dstOffset.X);
-                                dst[dstOff] = (1 - srcCoefs[srcCoef]) * dst[dstOff] + srcCoefs[srcCoef] * src[srcOff];
-                                dst[dstOff + 1] = (1 - srcCoefs[srcCoef]) * dst[dstOff + 1] + srcCoefs[srcCoef] * src[srcOff + 1];
-                                dst[dstOff + 2] = (1 - srcCoefs[srcCoef]) * dst[dstOff + 2] + srcCoefs[srcCoef] * src[srcOff + 2];
+                                dst[dstOff] = (1 - srcCoefs[coefOff]) * dst[dstOff] + srcCoefs[coefOff] * src[srcOff];
+                                dst[dstOff + 1] = (1 - srcCoefs[coefOff]) * dst[dstOff + 1] + srcCoefs[coefOff] * src[srcOff + 1];
+                                dst[dstOff + 2] = (1 - srcCoefs[coefOff]) * dst[dstOff + 2] + srcCoefs[coefOff] * src[srcOff + 2];
                             }
                         });
                         break;
