@@ -177,15 +177,13 @@ namespace Drararen.Mesures.CLI
                 {
                     Console.WriteLine("Processing meanHeatmap...");
                     ImageBuffer meanHeatMap = data.BuildMeanHeatMap();
-                    var normMeanHeatMap2 = Normalize.MinMax(meanHeatMap, 0, 255);
-                    normMeanHeatMap2.Save(Path.Combine(dir, "MeanHeatMap-" + filename + ".png"));
+                    Normalize.MinMax(meanHeatMap, 0, 255).Save(Path.Combine(dir, "MeanHeatMap-" + filename + ".png"));
                 }
                 if(task.Contains("stdDevHeatmap"))
                 {
                     Console.WriteLine("Processing stdDevHeatmap...");
                     ImageBuffer stdDevHeatMap = data.BuildStdDevHeatMap();
-                    var stdDevHeatMap2 = Normalize.MinMax(stdDevHeatMap, 0, 255);
-                    stdDevHeatMap2.Save(Path.Combine(dir, "StdDevHeatMap-" + filename + ".png"));
+                    Normalize.MinMax(stdDevHeatMap, 0, 255).Save(Path.Combine(dir, "StdDevHeatMap-" + filename + ".png"));
                 }
                 if(task.Contains("variation"))
                 {
