@@ -377,18 +377,18 @@ namespace Drararen.Mesures.CLI
                             string line;
                             string[] ips;
                             int nips;
-                            Point[] tmp;
+                            Point[] points;
                             while(!str.EndOfStream)
                             {
                                 line = str.ReadLine();
                                 ips = line.Split(new Char[]{' ', '\t'});
                                 nips = ips.Length / 3 - 1;
-                                tmp = new Point[nips];
-                                ret.Add(tmp);
+                                points = new Point[nips];
+                                ret.Add(points);
                                 for(int j = 0 ; j < nips ; j++)
                                 {
-                                    tmp[j].X = Convert.ToInt32(ips[j*3]);
-                                    tmp[j].Y = Convert.ToInt32(ips[j*3+1]);
+                                    points[j].X = Convert.ToInt32(ips[j*3]);
+                                    points[j].Y = Convert.ToInt32(ips[j*3+1]);
                                 }
                             }
                         }
