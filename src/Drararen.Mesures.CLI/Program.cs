@@ -177,15 +177,13 @@ namespace Drararen.Mesures.CLI
                 {
                     Console.WriteLine("Processing meanHeatmap...");
                     ImageBuffer meanHeatMap = data.BuildMeanHeatMap();
-                    var normMeanHeatMap2 = Normalize.MinMax(meanHeatMap, 0, 255);
-                    normMeanHeatMap2.Save(Path.Combine(dir, "MeanHeatMap-" + filename + ".png"));
+                    Normalize.MinMax(meanHeatMap, 0, 255).Save(Path.Combine(dir, "MeanHeatMap-" + filename + ".png"));
                 }
                 if(task.Contains("stdDevHeatmap"))
                 {
                     Console.WriteLine("Processing stdDevHeatmap...");
                     ImageBuffer stdDevHeatMap = data.BuildStdDevHeatMap();
-                    var stdDevHeatMap2 = Normalize.MinMax(stdDevHeatMap, 0, 255);
-                    stdDevHeatMap2.Save(Path.Combine(dir, "StdDevHeatMap-" + filename + ".png"));
+                    Normalize.MinMax(stdDevHeatMap, 0, 255).Save(Path.Combine(dir, "StdDevHeatMap-" + filename + ".png"));
                 }
                 if(task.Contains("variation"))
                 {
@@ -379,18 +377,18 @@ namespace Drararen.Mesures.CLI
                             string line;
                             string[] ips;
                             int nips;
-                            Point[] tmp;
+                            Point[] points;
                             while(!str.EndOfStream)
                             {
                                 line = str.ReadLine();
                                 ips = line.Split(new Char[]{' ', '\t'});
                                 nips = ips.Length / 3 - 1;
-                                tmp = new Point[nips];
-                                ret.Add(tmp);
+                                points = new Point[nips];
+                                ret.Add(points);
                                 for(int j = 0 ; j < nips ; j++)
                                 {
-                                    tmp[j].X = Convert.ToInt32(ips[j*3]);
-                                    tmp[j].Y = Convert.ToInt32(ips[j*3+1]);
+                                    points[j].X = Convert.ToInt32(ips[j*3]);
+                                    points[j].Y = Convert.ToInt32(ips[j*3+1]);
                                 }
                             }
                         }
