@@ -115,7 +115,7 @@ namespace SharpVision.Capture
 		unsafe private void FillImage(ImageBuffer image)
 		{
 			byte* buff = (byte*)(void*)(Marshal.ReadIntPtr(frameRGB.data));
-			int stride = (int)Marshal.ReadInt32(frameRGB.line_size);
+			int stride = Marshal.ReadInt32(frameRGB.line_size);
 			image.ForEachLine(y =>
 			{
 				for(int x = 0; x < image.Width; x++)
