@@ -202,16 +202,16 @@ namespace SharpVision.Capture
                 for (int col = 0; col < m_videoWidth; col++)
                 {
                     y = m_ipBuffer[line * m_stride + 3 * col];
-                    u = m_ipBuffer[line * m_stride + 3 * col + 1];
-                    v = m_ipBuffer[line * m_stride + 3 * col + 2];
+                    v = m_ipBuffer[line * m_stride + 3 * col + 1];
+                    u = m_ipBuffer[line * m_stride + 3 * col + 2];
 
-                    r = (y + 1.772 * (v - 128));
-                    g = (y - 0.34414 * (v - 128) - 0.71414 * (u - 128));
-                    b = (y + 1.402 * (u - 128));
+                    b = (y + 1.772 * (u - 128));
+                    g = (y - 0.34414 * (u - 128) - 0.71414 * (v - 128));
+                    r = (y + 1.402 * (v - 128));
                   
-                    m_ipBuffer[line * m_stride + 3 * col] = r;
+                    m_ipBuffer[line * m_stride + 3 * col] = b;
                     m_ipBuffer[line * m_stride + 3 * col + 1] = g;
-                    m_ipBuffer[line * m_stride + 3 * col + 2] = b;
+                    m_ipBuffer[line * m_stride + 3 * col + 2] = r;
 
 
                 }
