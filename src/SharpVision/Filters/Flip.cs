@@ -63,7 +63,7 @@ namespace SharpVision.Filters
         {            
             int bottom = image.Height - 1;
             int stride = image.Stride;
-            int width = image.Height / 2;
+            int halfHeight = image.Height / 2;
             int limit;
 
             switch (image.Format)
@@ -78,7 +78,7 @@ namespace SharpVision.Filters
                     throw new SharpVisionException("Unsupported ImageBuffer Format");
             }
 
-            image.ParallelFor(0, width, (y) =>
+            image.ParallelFor(0, halfHeight, (y) =>
             {
                 double tmp;
                 int up = y * stride;
@@ -198,7 +198,7 @@ namespace SharpVision.Filters
         {            
             int bottom = src.Height - 1;
             int stride = src.Stride;
-            int width = (src.Height + 1) / 2;
+            int halfHeight = (src.Height + 1) / 2;
             int limit;
 
             if (src != dst)
@@ -218,7 +218,7 @@ namespace SharpVision.Filters
                     throw new SharpVisionException("Unsupported ImageBuffer Format");
             }
 
-            src.ParallelFor(0, width, (y) =>
+            src.ParallelFor(0, halfHeight, (y) =>
             {
                 int up = y * stride;
                 int down = (bottom - y) * stride;
