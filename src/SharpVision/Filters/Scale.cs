@@ -82,8 +82,8 @@ namespace SharpVision.Filters
             var cy = (double)src.Height / h;
             var cx_ = (int)Math.Ceiling(cx);
             var cy_ = (int)Math.Ceiling(cy);
-            var wy_ = (int)cx > 0 ? (int)cx : 1;
-            var wx_ = (int)cy > 0 ? (int)cy : 1;
+            var wx_ = (int)cx > 0 ? (int)cx : 1;
+            var wy_ = (int)cy > 0 ? (int)cy : 1;
 
             // Blur for anti-aliasing
             var src_ = src;
@@ -94,16 +94,16 @@ namespace SharpVision.Filters
                     case DownsamplingMethod.NearestNeighbor:
                         break;
                     case DownsamplingMethod.Box:
-                        src_ = new ImageBuffer(src.Width / wy_, src.Height / wx_, src.Format);
+                        src_ = new ImageBuffer(src.Width / wx_, src.Height / wy_, src.Format);
                         Blur.Box(src, src_, cx_, cy_);
-                        cx /= wy_;
-                        cy /= wx_;
+                        cx /= wx_;
+                        cy /= wy_;
                         break;
                     case DownsamplingMethod.Gaussian:
-                        src_ = new ImageBuffer(src.Width / wy_, src.Height / wx_, src.Format);
+                        src_ = new ImageBuffer(src.Width / wx_, src.Height / wy_, src.Format);
                         Blur.Gaussian(src, src_, 0.5 * cx / 2, 0.5 * cy / 2, KernelNormalization.None, BorderMode.Replicate);
-                        cx /= wy_;
-                        cy /= wx_;
+                        cx /= wx_;
+                        cy /= wy_;
                         break;
                     default:
                         throw new SharpVisionException("Unsupported scaling blur method");
