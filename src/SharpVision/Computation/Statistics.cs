@@ -101,7 +101,7 @@ namespace SharpVision.Computation
             return data[nb];
         }
 
-        public static double Median(ImageBuffer im, out Point meanLocation)
+        public static double Median(ImageBuffer im, out Point medianLocation)
         {
             double[] data = im.CreateCopy().Buffer;
             int[] indexes = new int[data.Length];
@@ -109,9 +109,9 @@ namespace SharpVision.Computation
                 indexes[i] = i;
             Array.Sort(data, indexes);
             int nb = (int)(im.Height * im.Width / 2);
-            meanLocation = new Point();
-            meanLocation.X = indexes[nb] % im.Width;
-            meanLocation.Y = indexes[nb] / im.Width;
+            medianLocation = new Point();
+            medianLocation.X = indexes[nb] % im.Width;
+            medianLocation.Y = indexes[nb] / im.Width;
             return data[nb];
         }
         #endregion
