@@ -97,7 +97,7 @@ namespace SharpVision.Computation
         {
             double[] data = im.CreateCopy().Buffer;
             Array.Sort(data);
-            int nb = (int)(im.Height * im.Width / 2);
+            int nb = im.Height * im.Width / 2;
             return data[nb];
         }
 
@@ -108,7 +108,7 @@ namespace SharpVision.Computation
             for (int i = 0; i < indexes.Length; ++i)
                 indexes[i] = i;
             Array.Sort(data, indexes);
-            int nb = (int)(im.Height * im.Width / 2);
+            int nb = im.Height * im.Width / 2;
             medianLocation = new Point();
             medianLocation.X = indexes[nb] % im.Width;
             medianLocation.Y = indexes[nb] / im.Width;

@@ -14,7 +14,7 @@ namespace SharpVision.Filters
 
             src.ForEachValue((i) =>
                 {
-                    double v = (double)src[i];
+                    double v = src[i];
                     if (v < min) v = min;
                     else if (v > max) v = max;
                     dst[i] = v;
