@@ -388,8 +388,7 @@ namespace SharpVision.Computation
         {
             double pq = (p + q) / 2.0 + 1;
             double mu00 = Math.Pow(CentralGeometricMoments(im, 0, 0), pq);
-            double n = CentralGeometricMoments(im, p, q) / mu00;
-            return n;
+            return CentralGeometricMoments(im, p, q) / mu00;
         }
         #endregion
 

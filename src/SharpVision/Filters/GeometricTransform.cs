@@ -39,7 +39,7 @@ namespace SharpVision.Filters
             double cAngle = Math.Cos(-angle * Math.PI / 180);
             double sAngle = Math.Sin(-angle * Math.PI / 180);
 
-            dst = dst = Helper.CheckSizeAndFormat(src, dst);
+            dst = Helper.CheckSizeAndFormat(src, dst);
 
             double xMin = 0;
             double xMax = src.Width - 1;
