@@ -97,21 +97,21 @@ namespace SharpVision.Computation
         {
             double[] data = im.CreateCopy().Buffer;
             Array.Sort(data);
-            int nb = (int)(im.Height * im.Width / 2);
+            int nb = im.Height * im.Width / 2;
             return data[nb];
         }
 
-        public static double Median(ImageBuffer im, out Point meanLocation)
+        public static double Median(ImageBuffer im, out Point medianLocation)
         {
             double[] data = im.CreateCopy().Buffer;
             int[] indexes = new int[data.Length];
             for (int i = 0; i < indexes.Length; ++i)
                 indexes[i] = i;
             Array.Sort(data, indexes);
-            int nb = (int)(im.Height * im.Width / 2);
-            meanLocation = new Point();
-            meanLocation.X = indexes[nb] % im.Width;
-            meanLocation.Y = indexes[nb] / im.Width;
+            int nb = im.Height * im.Width / 2;
+            medianLocation = new Point();
+            medianLocation.X = indexes[nb] % im.Width;
+            medianLocation.Y = indexes[nb] / im.Width;
             return data[nb];
         }
         #endregion
@@ -388,8 +388,7 @@ namespace SharpVision.Computation
         {
             double pq = (p + q) / 2.0 + 1;
             double mu00 = Math.Pow(CentralGeometricMoments(im, 0, 0), pq);
-            double n = CentralGeometricMoments(im, p, q) / mu00;
-            return n;
+            return CentralGeometricMoments(im, p, q) / mu00;
         }
         #endregion
 
